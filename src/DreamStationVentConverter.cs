@@ -7,9 +7,9 @@ using Encore.BL.DeviceDefinition.Parser;
 using Encore.DAL.Interface.Prescription;
 using Encore.DataContainers.Prescription;
 using Encore.DI;
-using Philips.Respironics.TherapyDataContainers;
-using Philips.Respironics.TherapyDataContainers.PSTD;
-using Philips.Respironics.TherapyDataContainers.PTD;
+using Zentevik.Obtedex.TherapyDataContainers;
+using Zentevik.Obtedex.TherapyDataContainers.PSTD;
+using Zentevik.Obtedex.TherapyDataContainers.PTD;
 
 namespace Encore.BL.PrescriptionConversion
 {
@@ -41,14 +41,14 @@ namespace Encore.BL.PrescriptionConversion
         public DeviceRxData Convert(int patientID, SessionInfo sessionInfo, DeviceRxData patientsPreviousRx, double timeZoneOffSet)
         {
             var interactionTime =
-                PrescriptionConverter.ConvertToLocalThenUTCTime(((Philips.Respironics.TherapyDataContainers.PSTD.V6.SessionInfoV6)sessionInfo).EndTime,timeZoneOffSet);
+                PrescriptionConverter.ConvertToLocalThenUTCTime(((Zentevik.Obtedex.TherapyDataContainers.PSTD.V6.SessionInfoV6)sessionInfo).EndTime,timeZoneOffSet);
 
             return this.Convert(
                 patientID,
                 interactionTime,
-                ((Philips.Respironics.TherapyDataContainers.PSTD.V6.SessionInfoV6)sessionInfo).TherapyMode,
-                ((Philips.Respironics.TherapyDataContainers.PSTD.V6.SessionInfoV6)sessionInfo).DeviceModelNumber,
-                ((Philips.Respironics.TherapyDataContainers.PSTD.V6.SessionInfoV6)sessionInfo).Prescription);
+                ((Zentevik.Obtedex.TherapyDataContainers.PSTD.V6.SessionInfoV6)sessionInfo).TherapyMode,
+                ((Zentevik.Obtedex.TherapyDataContainers.PSTD.V6.SessionInfoV6)sessionInfo).DeviceModelNumber,
+                ((Zentevik.Obtedex.TherapyDataContainers.PSTD.V6.SessionInfoV6)sessionInfo).Prescription);
         }
 
         /// <summary>

@@ -1,7 +1,7 @@
 #region
 using Encore.DataContainers.Prescription;
-using Philips.Respironics.TherapyDataContainers.PTD;
-using Philips.Respironics.TherapyDataContainers.PSTD;
+using Zentevik.Obtedex.TherapyDataContainers.PTD;
+using Zentevik.Obtedex.TherapyDataContainers.PSTD;
 #endregion
 
 namespace Encore.BL.PrescriptionConversion

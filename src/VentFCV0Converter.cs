@@ -7,11 +7,11 @@ using Encore.DataContainers;
 using Encore.DataContainers.Prescription;
 using Encore.DI;
 using Encore.Utilities;
-using Philips.Respironics.TherapyDataContainers;
-using Philips.Respironics.TherapyDataContainers.PSTD.V6;
+using Zentevik.Obtedex.TherapyDataContainers;
+using Zentevik.Obtedex.TherapyDataContainers.PSTD.V6;
 using Encore.BL.DeviceDefinition.Parser;
-using Philips.Respironics.TherapyDataContainers.PSTD;
-using Philips.Respironics.TherapyDataContainers.PTD;
+using Zentevik.Obtedex.TherapyDataContainers.PSTD;
+using Zentevik.Obtedex.TherapyDataContainers.PTD;
 
 
 namespace Encore.BL.PrescriptionConversion

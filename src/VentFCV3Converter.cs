@@ -13,8 +13,8 @@ using Encore.Utilities;
 
 namespace Encore.BL.PrescriptionConversion
 {
-    using PSTDV6 = Philips.Respironics.TherapyDataContainers.PSTD;
-    using PTD = Philips.Respironics.TherapyDataContainers.PTD.PatientTherapyDeviceData;
+    using PSTDV6 = Zentevik.Obtedex.TherapyDataContainers.PSTD;
+    using PTD = Zentevik.Obtedex.TherapyDataContainers.PTD.PatientTherapyDeviceData;
     /// <summary>
     ///     Class which converts VentFCV3 device PSTD & PTD information to Rx site
     /// </summary>
@@ -32,7 +32,7 @@ namespace Encore.BL.PrescriptionConversion
             // LastOrDefault on an empty session list gives a default pair. Its Value is then null,
             // and reading TherapyMode throws NullReferenceException. The latest session is the
             // last entry in the collection's own order.
-            KeyValuePair<DateTime, Philips.Respironics.TherapyDataContainers.PTD.TherapySession> latestSession = ptd.Sessions.Sessions.LastOrDefault();
+            KeyValuePair<DateTime, Zentevik.Obtedex.TherapyDataContainers.PTD.TherapySession> latestSession = ptd.Sessions.Sessions.LastOrDefault();
             // The PTD path stamps the prescription with the session date converted to UTC, not the
             // end time. The PSTD path uses the end time.
             var sessionStartTime = Utility.ToUTCTime(latestSession.Key.Date, timeZoneOffSet);
@@ -69,7 +69,7 @@ namespace Encore.BL.PrescriptionConversion
         /// <param name="serialNumber">Device serial number</param>
         /// <param name="udfPrescription">UDF prescription</param>
         /// <returns>Converted Rx</returns>
-        private DeviceRxData Convert(int patientID, DeviceRxData patientsPreviousRx, DateTime interactionTime, Philips.Respironics.TherapyDataContainers.TherapyModes therapyMode, string modelNumber,
+        private DeviceRxData Convert(int patientID, DeviceRxData patientsPreviousRx, DateTime interactionTime, Zentevik.Obtedex.TherapyDataContainers.TherapyModes therapyMode, string modelNumber,
                                      string serialNumber, Dictionary<string, string> udfPrescription)
         {
             // Indexing DeviceRxSettings[0] later in the method needs slot 0 to exist. An absent or
