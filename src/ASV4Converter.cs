@@ -664,11 +664,9 @@ namespace Encore.BL.PrescriptionConversion
                             }
                             else
                             {
-                                // The fallback reads the previous prescription under
-                                // "HeatedTubeSetting", not under this setting's own ID "TubeTemp".
-                                if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("HeatedTubeSetting"))
+                                if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("TubeTemp"))
                                 {
-                                    rxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["HeatedTubeSetting"].CurrentValue;
+                                    rxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["TubeTemp"].CurrentValue;
                                 }
                                 else
                                 {
@@ -686,11 +684,9 @@ namespace Encore.BL.PrescriptionConversion
                             }
                             else
                             {
-                                // The fallback key is "HumidityLevelSetting", not this setting's
-                                // own ID "HumidityLevel".
-                                if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("HumidityLevelSetting"))
+                                if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("HumidityLevel"))
                                 {
-                                    rxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["HumidityLevelSetting"].CurrentValue;
+                                    rxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["HumidityLevel"].CurrentValue;
                                 }
                                 else
                                 {

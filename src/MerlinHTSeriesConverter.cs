@@ -185,8 +185,8 @@ namespace Encore.BL.PrescriptionConversion
                             {
                                 // The previous value is copied as it stands, so it keeps whatever
                                 // type and value the earlier record held.
-                                if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("InspiratoryTime"))
-                                    newTherapySetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["InspiratoryTime"].CurrentValue;
+                                if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("TimedInspiration"))
+                                    newTherapySetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["TimedInspiration"].CurrentValue;
                                 else
                                     newTherapySetting.CurrentValue = displaySetting.CurrentValue;
                             }
@@ -266,8 +266,8 @@ namespace Encore.BL.PrescriptionConversion
                                     newTherapySetting.CurrentValue = System.Convert.ToInt32(udfValue, CultureInfo.InvariantCulture);
                                 else
                                 {
-                                    if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("HeatedTubeSetting"))
-                                        newTherapySetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["HeatedTubeSetting"].CurrentValue;
+                                    if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("TubeTemp"))
+                                        newTherapySetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["TubeTemp"].CurrentValue;
                                     else
                                         newTherapySetting.CurrentValue = displaySetting.CurrentValue;
                                 }
@@ -285,8 +285,8 @@ namespace Encore.BL.PrescriptionConversion
                                     newTherapySetting.CurrentValue = System.Convert.ToInt32(udfValue, CultureInfo.InvariantCulture);
                                 else
                                 {
-                                    if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("HumidityLevelSetting"))
-                                        newTherapySetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["HumidityLevelSetting"].CurrentValue;
+                                    if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("HumidityLevel"))
+                                        newTherapySetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["HumidityLevel"].CurrentValue;
                                     else
                                         newTherapySetting.CurrentValue = displaySetting.CurrentValue;
                                 }
@@ -353,8 +353,8 @@ namespace Encore.BL.PrescriptionConversion
                             }
                             else
                             {
-                                if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("PatientDisconnectAlarm"))
-                                    newTherapySetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["PatientDisconnectAlarm"].CurrentValue;
+                                if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("DisconnectAlarm"))
+                                    newTherapySetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["DisconnectAlarm"].CurrentValue;
                                 else
                                     newTherapySetting.CurrentValue = displaySetting.CurrentValue;
                             }
@@ -404,8 +404,8 @@ namespace Encore.BL.PrescriptionConversion
                             }
                             else
                             {
-                                if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("HighRespiratoryRateAlarm"))
-                                    newTherapySetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["HighRespiratoryRateAlarm"].CurrentValue;
+                                if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("HighBreathRateAlarm"))
+                                    newTherapySetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["HighBreathRateAlarm"].CurrentValue;
                                 else
                                     newTherapySetting.CurrentValue = displaySetting.CurrentValue;
                             }

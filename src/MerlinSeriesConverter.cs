@@ -188,8 +188,8 @@ namespace Encore.BL.PrescriptionConversion
                             {
                                 // The previous prescription is searched by the setting's own ID.
                                 // If it has no such entry, the definition's default value is used.
-                                if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("InspiratoryTime"))
-                                    tmpRxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["InspiratoryTime"].CurrentValue;
+                                if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("TimedInspiration"))
+                                    tmpRxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["TimedInspiration"].CurrentValue;
                                 else
                                     tmpRxSetting.CurrentValue = ds.CurrentValue;
                             }
@@ -316,10 +316,8 @@ namespace Encore.BL.PrescriptionConversion
                             }
                             else
                             {
-                                // The previous prescription is searched under the session-data
-                                // name, "PatientDisconnectAlarm", not under this setting's ID.
-                                if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("PatientDisconnectAlarm"))
-                                    tmpRxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["PatientDisconnectAlarm"].CurrentValue;
+                                if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("DisconnectAlarm"))
+                                    tmpRxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["DisconnectAlarm"].CurrentValue;
                                 else
                                     tmpRxSetting.CurrentValue = ds.CurrentValue;
                             }
@@ -369,10 +367,8 @@ namespace Encore.BL.PrescriptionConversion
                             }
                             else
                             {
-                                // The previous prescription is searched under the session-data
-                                // name, "HighRespiratoryRateAlarm", not under this setting's ID.
-                                if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("HighRespiratoryRateAlarm"))
-                                    tmpRxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["HighRespiratoryRateAlarm"].CurrentValue;
+                                if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("HighBreathRateAlarm"))
+                                    tmpRxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["HighBreathRateAlarm"].CurrentValue;
                                 else
                                     tmpRxSetting.CurrentValue = ds.CurrentValue;
                             }

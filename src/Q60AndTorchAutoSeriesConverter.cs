@@ -490,9 +490,9 @@ namespace Encore.BL.PrescriptionConversion
                             }
                             else
                             {
-                                if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey( "HeatedTubeSetting" ))
+                                if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey( "TubeTemp" ))
                                 {
-                                    deviceRxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["HeatedTubeSetting"].CurrentValue;
+                                    deviceRxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["TubeTemp"].CurrentValue;
                                 }
                                 else
                                 {
@@ -512,9 +512,9 @@ namespace Encore.BL.PrescriptionConversion
                             }
                             else
                             {
-                                if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey( "HumidityLevelSetting" ))
+                                if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey( "HumidityLevel" ))
                                 {
-                                    deviceRxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["HumidityLevelSetting"].CurrentValue;
+                                    deviceRxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["HumidityLevel"].CurrentValue;
                                 }
                                 else
                                 {
