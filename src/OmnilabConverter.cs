@@ -467,10 +467,7 @@ namespace Encore.BL.PrescriptionConversion
                                 }
                                 else
                                 {
-                                    // Unlike the other alarms, a value other than "OFF" is stored
-                                    // as the raw string, not as a number, so CurrentValue can hold
-                                    // either an int or a string.
-                                    mappedSetting.CurrentValue = udfPrescriptionValue;
+                                    mappedSetting.CurrentValue = System.Convert.ToInt32(udfPrescriptionValue, CultureInfo.InvariantCulture);
                                 }
                             }
                             break;
