@@ -68,6 +68,7 @@ namespace Encore.BL.PrescriptionConversion
                 case DeviceDataSource.ASV4:
                 case DeviceDataSource.ASV4I:
                 case DeviceDataSource.ASV4SystemOne:
+                case DeviceDataSource.ESS1:
                     converter = new ASV4Converter();
                     break;
                 case DeviceDataSource.FCV0:
