@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Encore.DataContainers.Prescription;
 using Zentevik.Obtedex.TherapyDataContainers;
 using Zentevik.Obtedex.TherapyDataContainers.Base;
@@ -67,14 +66,6 @@ namespace Encore.BL.PrescriptionConversion.Tests
         public static object Value(this DeviceRxData rx, string id)
         {
             return rx.DeviceRxSettings[0][id].CurrentValue;
-        }
-
-        /// <summary>
-        /// The mode, the mode attribute and the setting IDs of a result, in order.
-        /// </summary>
-        public static string Ids(this DeviceRxData rx)
-        {
-            return string.Join(" ", rx.DeviceRxSettings[0].Keys.Skip(2));
         }
     }
 }
