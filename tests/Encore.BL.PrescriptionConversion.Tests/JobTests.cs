@@ -13,15 +13,6 @@ namespace Encore.BL.PrescriptionConversion.Tests
     /// </summary>
     public class JobTests
     {
-        private static void AssertHeader(DeviceRxData rx, string device, string mode, string modeAttribute)
-        {
-            Assert.Equal(device, rx.Device);
-            Assert.Equal(mode, rx.Value("Mode"));
-            Assert.Equal(modeAttribute, rx.Value("ModeAttribute"));
-            Assert.Equal(7, rx.PatientID);
-            Assert.Equal("NA", rx.CircuitType);
-        }
-
         [Fact]
         public void J1_ASV4_FoldsTimedAsvIntoAsv()
         {

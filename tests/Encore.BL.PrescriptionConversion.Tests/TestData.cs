@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Encore.DataContainers.Prescription;
+using Xunit;
 using Zentevik.Obtedex.TherapyDataContainers;
 using Zentevik.Obtedex.TherapyDataContainers.Base;
 using Zentevik.Obtedex.TherapyDataContainers.PSTD.V6;
@@ -61,6 +62,19 @@ namespace Encore.BL.PrescriptionConversion.Tests
         public static DeviceRxData FromSession(DeviceDataSource source, string model, TherapyModes mode, Dictionary<string, string> settings, DeviceRxData previous = null)
         {
             return PrescriptionConverter.ConvertUDFRxToEncoreRx(7, Session(source, model, mode, settings), previous, -5);
+        }
+
+        /// <summary>
+        /// Asserts the device, mode and mode attribute of a result, and what every converter sets
+        /// alike.
+        /// </summary>
+        public static void AssertHeader(DeviceRxData rx, string device, string mode, string modeAttribute)
+        {
+            Assert.Equal(device, rx.Device);
+            Assert.Equal(mode, rx.Value("Mode"));
+            Assert.Equal(modeAttribute, rx.Value("ModeAttribute"));
+            Assert.Equal(7, rx.PatientID);
+            Assert.Equal("NA", rx.CircuitType);
         }
 
         public static object Value(this DeviceRxData rx, string id)
