@@ -17,7 +17,7 @@ namespace Encore.BL.PrescriptionConversion.Tests
         public void J1_ASV4_FoldsTimedAsvIntoAsv()
         {
             var rx = FromPtd(DeviceDataSource.ASV4SystemOne, "9600", TherapyModes.TimedAsvDiscreteCurve,
-                Settings("MaxPressureSetting", "18", "BackupBreathSetting", "Auto", "HumidityLevelSetting", "0"),
+                Settings("MaxPressureSetting", "18", "BackupBreathSetting", "Auto", "HumidityLevelSetting", "0", "Comfort Setting", "No Change"),
                 Previous("TimedInspiration", 1.5m, "TubeTemp", 4, "HumidityLevel", 2));
 
             AssertHeader(rx, "ASV4", "ASV", "None");
@@ -30,6 +30,7 @@ namespace Encore.BL.PrescriptionConversion.Tests
             Assert.Equal(4, rx.Value("TubeTemp"));
             Assert.Equal(2, rx.Value("HumidityLevel"));
             Assert.Equal(15.0m, rx.Value("MaxEPAP"));
+            Assert.Equal(0, rx.Value("BiFlexSetting"));
         }
 
         [Fact]
