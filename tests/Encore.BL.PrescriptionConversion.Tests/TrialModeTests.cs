@@ -13,6 +13,7 @@ namespace Encore.BL.PrescriptionConversion.Tests
         [Theory]
         [InlineData("5020", TherapyModes.T, "REMstarProWithAutoIQ", "CPAP", "Trial")]
         [InlineData("5020", TherapyModes.CPAP, "REMstarProPR_US", "CPAP", "None")]
+        [InlineData("5020", TherapyModes.AVAPS, "REMstarProWithAutoIQ", "AVAPS", "None")]
         [InlineData("5010", TherapyModes.Mandibular_Repositioning, "REMstarAutoPR", "AutoAdjustPressure", "Trial")]
         [InlineData("5010", TherapyModes.AutoCPAP, "REMstarAutoPR", "AutoCPAP", "None")]
         public void Q50_MovesTheUSDeviceAndRemapsTrialModes(string model, TherapyModes mode, string device, string unitMode, string modeAttribute)
@@ -29,11 +30,12 @@ namespace Encore.BL.PrescriptionConversion.Tests
             AssertHeader(FromPtd(DeviceDataSource.Burke, model, mode, Settings("Ramp Time", "10")), device, unitMode, modeAttribute);
         }
 
-        [Fact]
-        public void Nirvana_FoldsPressureEnableAutoModeAndKeepsTrialModesOff()
+        [Theory]
+        [InlineData(TherapyModes.PressureEnableAutoPressureSupportVariable, "AutoCPAPPressureSupportVariable")]
+        [InlineData(TherapyModes.PressurePressureSupportFixed, "PressureSupportFixed")]
+        public void Nirvana_FoldsPressureEnableAutoModeAndKeepsTrialModesOff(TherapyModes mode, string unitMode)
         {
-            AssertHeader(FromSession(DeviceDataSource.Santiago, "7010", TherapyModes.PressureEnableAutoPressureSupportVariable, Settings("MinEPAPSetting", "5")),
-                "Nirvana", "AutoCPAPPressureSupportVariable", "None");
+            AssertHeader(FromSession(DeviceDataSource.Santiago, "7010", mode, Settings("MinEPAPSetting", "5")), "Nirvana", unitMode, "None");
         }
     }
 }
