@@ -32,9 +32,13 @@ namespace Encore.BL.PrescriptionConversion
         public DeviceRxData Convert(int patientID, PatientTherapyDeviceData ptd, DeviceRxData patientsPreviousRx, double timeZoneOffSet)
         {
             // LastOrDefault takes the latest session, assuming the sessions are kept in date
-            // order. Only the date part of its key is converted to UTC, so the interaction time is
-            // the start of that day in UTC.
+            // order; with no sessions there is no prescription. Only the date part of its key is
+            // converted to UTC, so the interaction time is the start of that day in UTC.
             KeyValuePair<DateTime, TherapySession> sessionDateTherapySession = ptd.Sessions.Sessions.LastOrDefault();
+            if (sessionDateTherapySession.Value == null)
+            {
+                return null;
+            }
             DateTime dt = Utility.ToUTCTime(sessionDateTherapySession.Key.Date, timeZoneOffSet);
             return this.Convert(patientID, patientsPreviousRx, dt, sessionDateTherapySession.Value.TherapyMode, ptd.ModelNumber, ptd.SerialNumber, sessionDateTherapySession.Value.Prescription, ptd.DataSource);
         }

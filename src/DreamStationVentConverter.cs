@@ -22,6 +22,10 @@ namespace Encore.BL.PrescriptionConversion
         public DeviceRxData Convert(int patientID, PatientTherapyDeviceData ptd, DeviceRxData patientsPreviousRx, double timeZoneOffSet)
         {
             var activePrescriptionSession = ptd.Sessions.Sessions.LastOrDefault();
+            if (activePrescriptionSession.Value == null)
+            {
+                return null;
+            }
 
             // The session time is converted with the given offset, from device local time to UTC.
             var interactionTime = PrescriptionConverter.ConvertToLocalThenUTCTime(activePrescriptionSession.Key, timeZoneOffSet);

@@ -25,6 +25,8 @@ namespace Encore.BL.PrescriptionConversion
         public DeviceRxData Convert(int patientID, PatientTherapyDeviceData ptd, DeviceRxData patientsPreviousRx, double timeZoneOffSet)
         {
             KeyValuePair<DateTime, TherapySession> lastSession = ptd.Sessions.Sessions.LastOrDefault();
+            if (lastSession.Value == null)
+                return null;
 
             // Only the date part of the session key is used, so the time of day is dropped before
             // the conversion to UTC.

@@ -51,9 +51,13 @@ namespace Encore.BL.PrescriptionConversion
         public DeviceRxData Convert(int patientID, PatientTherapyDeviceData ptd, DeviceRxData patientsPreviousRx, double timeZoneOffSet)
         {
             // LastOrDefault relies on the session collection's ordering to pick the most recent
-            // session; with no sessions the pair is default, so its Value is null and reading
-            // TherapyMode below throws.
+            // session; with no sessions the pair is default, its Value is null and there is no
+            // prescription.
             KeyValuePair<DateTime, TherapySession> sessiondata = ptd.Sessions.Sessions.LastOrDefault();
+            if (sessiondata.Value == null)
+            {
+                return null;
+            }
 
             // Only the calendar date of the session key is kept, so the interaction time is
             // midnight of that day shifted to UTC by the offset, not the session's exact time.

@@ -23,10 +23,14 @@ namespace Encore.BL.PrescriptionConversion
            double timeZoneOffSet)
         {
             // Sessions are taken in their stored order and the last one is treated as the latest.
-            // With no sessions, LastOrDefault yields a default pair whose Value is null, so
-            // reading TherapyMode below fails instead of returning null.
+            // With no sessions, LastOrDefault yields a default pair whose Value is null, and
+            // null is returned.
             var latestSession = ptd.Sessions.Sessions.LastOrDefault();
             var sessionInfo = latestSession.Value;
+            if (sessionInfo == null)
+            {
+                return null;
+            }
             // The session time is first normalized to the patient's local time and then converted
             // to UTC, using the same offset both ways.
             var interactionTimeUTC = PrescriptionConverter.ConvertToLocalThenUTCTime(latestSession.Key, timeZoneOffSet);

@@ -72,8 +72,12 @@ namespace Encore.BL.PrescriptionConversion
             // Use the last session.
             KeyValuePair<DateTime, TherapySession> session =
                 ptd.Sessions.Sessions.LastOrDefault();
-            // LastOrDefault on an empty session list gives a default pair with a null Value.
-            // TherapyMode on the next line then throws NullReferenceException.
+            // LastOrDefault on an empty session list gives a default pair with a null Value, and
+            // there is nothing to convert.
+            if (session.Value == null)
+            {
+                return null;
+            }
             DateTime interactionTimeStamp = Utility.ToUTCTime(session.Key.Date, timeZoneOffSet);
             TherapyModes mode = session.Value.TherapyMode;
             string model = ptd.ModelNumber;

@@ -40,6 +40,10 @@ namespace Encore.BL.PrescriptionConversion
             // The session taken is the last one in the collection's order, and its date gives the
             // interaction time.
             var latestSession = ptd.Sessions.Sessions.LastOrDefault();
+            if ( latestSession.Value == null )
+            {
+                return null;
+            }
             DateTime interactionTime = Utility.ToUTCTime( latestSession.Key.Date, timeZoneOffSet );
 
             return this.Convert( patientID, patientsPreviousRx, interactionTime, latestSession.Value.TherapyMode, ptd.ModelNumber, ptd.SerialNumber, latestSession.Value.Prescription );

@@ -25,8 +25,12 @@ namespace Encore.BL.PrescriptionConversion
 		public DeviceRxData Convert(int patientID, PatientTherapyDeviceData ptd,DeviceRxData patientsPreviousRx, double timeZoneOffSet)
 		{
 			// LastOrDefault yields a default pair when there are no sessions. Its Value is then
-			// null, so the next lines would throw rather than return null.
+			// null, and null is returned.
 			KeyValuePair<DateTime, TherapySession> lastSession = ptd.Sessions.Sessions.LastOrDefault();
+			if (lastSession.Value == null)
+			{
+				return null;
+			}
 			DateTime interactionTime = Utility.ToUTCTime(lastSession.Key.Date, timeZoneOffSet);
 			return Convert(patientID, patientsPreviousRx, interactionTime, lastSession.Value.TherapyMode, ptd.ModelNumber, ptd.SerialNumber,lastSession.Value.Prescription);
 		}

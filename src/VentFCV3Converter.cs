@@ -30,9 +30,13 @@ namespace Encore.BL.PrescriptionConversion
         public DeviceRxData Convert(int patientID, PTD ptd, DeviceRxData patientsPreviousRx, double timeZoneOffSet)
         {
             // LastOrDefault on an empty session list gives a default pair. Its Value is then null,
-            // and reading TherapyMode throws NullReferenceException. The latest session is the
-            // last entry in the collection's own order.
+            // and there is no prescription. The latest session is the last entry in the
+            // collection's own order.
             KeyValuePair<DateTime, Zentevik.Obtedex.TherapyDataContainers.PTD.TherapySession> latestSession = ptd.Sessions.Sessions.LastOrDefault();
+            if (latestSession.Value == null)
+            {
+                return null;
+            }
             // The PTD path stamps the prescription with the session date converted to UTC, not the
             // end time. The PSTD path uses the end time.
             var sessionStartTime = Utility.ToUTCTime(latestSession.Key.Date, timeZoneOffSet);

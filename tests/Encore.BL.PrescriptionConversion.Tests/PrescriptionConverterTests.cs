@@ -39,9 +39,13 @@ namespace Encore.BL.PrescriptionConversion.Tests
         [InlineData(DeviceDataSource.Q50)]
         [InlineData(DeviceDataSource.Q60Series)]
         [InlineData(DeviceDataSource.Nirvana)]
-        public void J11_UnknownModelNumberGivesNull(DeviceDataSource source)
+        public void J11_UnknownModelNumberOrNoSessionGivesNull(DeviceDataSource source)
         {
+            var noSession = Ptd(source, "1100", TherapyModes.CPAP, Settings());
+            noSession.Sessions.Sessions.Clear();
+
             Assert.Null(FromPtd(source, "0000", TherapyModes.CPAP, Settings("CPAPPressure", "9")));
+            Assert.Null(PrescriptionConverter.ConvertUDFRxToEncoreRx(7, noSession, null, -5));
         }
 
         [Theory]
