@@ -520,10 +520,10 @@ namespace Encore.BL.PrescriptionConversion
                             break;
                         case "RiseTimeSetting":
                             // RiseTimeSetting and BiFlexSetting both read "Comfort Setting", so
-                            // whichever one the definition shows takes the same number.
+                            // whichever one the definition shows takes the same number, 0 for "No Change".
                             if (udfPrescription.TryGetValue("Comfort Setting", out udfValue))
                             {
-                                rxSetting.CurrentValue = System.Convert.ToInt32(udfValue, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToInt32(string.Equals(udfValue, "No Change", StringComparison.OrdinalIgnoreCase) ? "0" : udfValue, CultureInfo.InvariantCulture);
                             }
                             else
                             {
