@@ -31,7 +31,7 @@ namespace Encore.BL.PrescriptionConversion
             // LastOrDefault returns a default pair whose Value is null, and no Rx is made.
             KeyValuePair<DateTime, TherapySession> latestSession = ptd.Sessions.Sessions.LastOrDefault();
             if (latestSession.Value == null)
-                return rxData;
+                return null;
             // Key.Date drops the time of day, so the interaction time is midnight of the session
             // day before conversion to UTC. For example, a 22:40 session on the 3rd with an offset
             // of -5 is recorded as the 3rd at 05:00 UTC.
