@@ -90,10 +90,10 @@ namespace Encore.BL.PrescriptionConversion
 			rxData.PatientID = patientID;
 			// Mode and ModeAttribute are added before the display settings. A display setting with
 			// either of these IDs would make the later Add throw on the duplicate key.
-			DeviceRxSetting setting1 = new DeviceRxSetting("Mode", typeof(string), mode);
-			DeviceRxSetting setting2 = new DeviceRxSetting("ModeAttribute", typeof(string), modeAttribute);
-			rxData.DeviceRxSettings[0].Add(setting1.ID, setting1);
-			rxData.DeviceRxSettings[0].Add(setting2.ID, setting2);
+			DeviceRxSetting modeSetting = new DeviceRxSetting("Mode", typeof(string), mode);
+			DeviceRxSetting modeAttributeSetting = new DeviceRxSetting("ModeAttribute", typeof(string), modeAttribute);
+			rxData.DeviceRxSettings[0].Add(modeSetting.ID, modeSetting);
+			rxData.DeviceRxSettings[0].Add(modeAttributeSetting.ID, modeAttributeSetting);
 			rxData.Device = deviceCode;
 			rxData.InteractionTime = interactionTime;
 			rxData.CircuitType = "NA"; //Set NA for UDF since there is no place to know about circuit type
@@ -298,11 +298,11 @@ namespace Encore.BL.PrescriptionConversion
 							break ;
 						case "BiFlexLock":
 							{
-								string bifelxlock;
-								if(udfPrescription.TryGetValue("FlexComfortLock", out bifelxlock))
+								string biFlexLock;
+								if(udfPrescription.TryGetValue("FlexComfortLock", out biFlexLock))
 								{
-									int risetimelockValue = System.Convert.ToInt32(bifelxlock,CultureInfo.InvariantCulture);
-									if(risetimelockValue == 0)
+									int biFlexLockValue = System.Convert.ToInt32(biFlexLock,CultureInfo.InvariantCulture);
+									if(biFlexLockValue == 0)
 									{
 										newsetting.CurrentValue = 0;
 									}
@@ -315,10 +315,10 @@ namespace Encore.BL.PrescriptionConversion
 							break ;
 						case "BiFlexSetting":
 							{
-								string bifelx;
-								if(udfPrescription.TryGetValue("FlexComfort", out bifelx))
+								string biFlex;
+								if(udfPrescription.TryGetValue("FlexComfort", out biFlex))
 								{
-									newsetting.CurrentValue = System.Convert.ToInt32(bifelx,CultureInfo.InvariantCulture);
+									newsetting.CurrentValue = System.Convert.ToInt32(biFlex,CultureInfo.InvariantCulture);
 								}
 							}
 							break ;
@@ -364,7 +364,7 @@ namespace Encore.BL.PrescriptionConversion
 									{
 										// This conversion passes no culture argument, so it parses
 										// with the current culture, unlike the settings above.
-										newsetting.CurrentValue = newsetting.CurrentValue = System.Convert.ToInt32(disconnectAlarm);
+										newsetting.CurrentValue = System.Convert.ToInt32(disconnectAlarm);
 									}
 								}
 							}
@@ -380,7 +380,7 @@ namespace Encore.BL.PrescriptionConversion
 									}
 									else
 									{
-										newsetting.CurrentValue = newsetting.CurrentValue = System.Convert.ToInt32(apneaAlarm);
+										newsetting.CurrentValue = System.Convert.ToInt32(apneaAlarm);
 									}
 								}
 							}
@@ -396,7 +396,7 @@ namespace Encore.BL.PrescriptionConversion
 									}
 									else
 									{
-										newsetting.CurrentValue = newsetting.CurrentValue = System.Convert.ToInt32(lowMinuteVentilationAlarm);
+										newsetting.CurrentValue = System.Convert.ToInt32(lowMinuteVentilationAlarm);
 									}
 								}
 							}
