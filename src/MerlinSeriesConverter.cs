@@ -26,7 +26,6 @@ namespace Encore.BL.PrescriptionConversion
         /// </summary>
         public DeviceRxData Convert(int patientID, PatientTherapyDeviceData ptd, DeviceRxData patientsPreviousRx, double timeZoneOffSet)
         {
-            DeviceRxData rxData = null;
             // Takes the last entry of Sessions as the latest session. With no sessions,
             // LastOrDefault returns a default pair whose Value is null, and no Rx is made.
             KeyValuePair<DateTime, TherapySession> latestSession = ptd.Sessions.Sessions.LastOrDefault();
@@ -36,8 +35,7 @@ namespace Encore.BL.PrescriptionConversion
             // day before conversion to UTC. For example, a 22:40 session on the 3rd with an offset
             // of -5 is recorded as the 3rd at 05:00 UTC.
             DateTime sessionTime = Utility.ToUTCTime(latestSession.Key.Date, timeZoneOffSet);
-            rxData = Convert(patientID, patientsPreviousRx, sessionTime, latestSession.Value.TherapyMode, ptd.ModelNumber, ptd.SerialNumber, latestSession.Value.Prescription);
-            return rxData;
+            return Convert(patientID, patientsPreviousRx, sessionTime, latestSession.Value.TherapyMode, ptd.ModelNumber, ptd.SerialNumber, latestSession.Value.Prescription);
         }
 
         /// <summary>
@@ -81,9 +79,9 @@ namespace Encore.BL.PrescriptionConversion
             if (udfPrescription.Count == 0)
                 return null;
 
-            IDeviceSupportDataAccess daler = (IDeviceSupportDataAccess)DIContext.GetObject("DeviceSupportDataAccess");
+            IDeviceSupportDataAccess dataAccess = (IDeviceSupportDataAccess)DIContext.GetObject("DeviceSupportDataAccess");
 
-            string deviceCode = daler.GetDeviceCodeFromUnitModelNumber(modelNumber);
+            string deviceCode = dataAccess.GetDeviceCodeFromUnitModelNumber(modelNumber);
             // A model number with no device code in the support data gives null, because no device
             // definition can be looked up without it.
             if (string.IsNullOrEmpty(deviceCode))
@@ -93,7 +91,7 @@ namespace Encore.BL.PrescriptionConversion
             // is the database ID that yields the mode and mode-attribute strings.
             UnitModes mappedMode = TherapyModeUtilities.MapTherapyModes(therapyMode);
             string mode, modeAttribute;
-            daler.GetModeAndModeAttributeFromDBID((int)mappedMode, out mode, out modeAttribute);
+            dataAccess.GetModeAndModeAttributeFromDBID((int)mappedMode, out mode, out modeAttribute);
 
             DeviceRxData newRxData = new DeviceRxData();
             newRxData.CreatePrescription();
@@ -101,11 +99,11 @@ namespace Encore.BL.PrescriptionConversion
 
             // Mode and ModeAttribute are added before the display settings. They come from the
             // mapped therapy mode, not from the session settings.
-            DeviceRxSetting Mode_setting = new DeviceRxSetting("Mode", typeof(string), mode);
-            DeviceRxSetting ModeAttribute_setting = new DeviceRxSetting("ModeAttribute", typeof(string), modeAttribute);
+            DeviceRxSetting modeSetting = new DeviceRxSetting("Mode", typeof(string), mode);
+            DeviceRxSetting modeAttributeSetting = new DeviceRxSetting("ModeAttribute", typeof(string), modeAttribute);
 
-            newRxData.DeviceRxSettings[0].Add(Mode_setting.ID, Mode_setting);
-            newRxData.DeviceRxSettings[0].Add(ModeAttribute_setting.ID, ModeAttribute_setting);
+            newRxData.DeviceRxSettings[0].Add(modeSetting.ID, modeSetting);
+            newRxData.DeviceRxSettings[0].Add(modeAttributeSetting.ID, modeAttributeSetting);
 
             newRxData.Device = deviceCode;
             newRxData.InteractionTime = interactionTime;
