@@ -141,10 +141,10 @@ namespace Encore.BL.PrescriptionConversion
             DeviceRxData newRxData = new DeviceRxData();
             newRxData.CreatePrescription();
             newRxData.PatientID = patientID;
-            DeviceRxSetting setting = new DeviceRxSetting( "Mode", typeof( String ), mode );
-            DeviceRxSetting setting1 = new DeviceRxSetting( "ModeAttribute", typeof( String ), modeAttribute );
-            newRxData.DeviceRxSettings[0].Add( setting.ID, setting );
-            newRxData.DeviceRxSettings[0].Add( setting1.ID, setting1 );
+            DeviceRxSetting modeSetting = new DeviceRxSetting( "Mode", typeof( String ), mode );
+            DeviceRxSetting modeAttributeSetting = new DeviceRxSetting( "ModeAttribute", typeof( String ), modeAttribute );
+            newRxData.DeviceRxSettings[0].Add( modeSetting.ID, modeSetting );
+            newRxData.DeviceRxSettings[0].Add( modeAttributeSetting.ID, modeAttributeSetting );
             newRxData.Device = deviceCode;
             newRxData.InteractionTime = interactionTime;
             newRxData.CircuitType = "NA";
@@ -181,125 +181,125 @@ namespace Encore.BL.PrescriptionConversion
                     // have a fallback replace it.
                     deviceRxSetting.CurrentValue = null;
 
-                    String _temp;
+                    String udfValue;
                     switch (displaysetting.Id)
                     {
                         case "MinPressure":
-                            if (udfPrescription.TryGetValue( "Minimum Pressure", out _temp ))
+                            if (udfPrescription.TryGetValue( "Minimum Pressure", out udfValue ))
                             {
                                 // Invariant culture makes "10.5" parse the same way whatever the
                                 // server's regional settings are. Non-numeric text throws a
                                 // FormatException.
-                                deviceRxSetting.CurrentValue = System.Convert.ToDecimal( _temp, CultureInfo.InvariantCulture );
+                                deviceRxSetting.CurrentValue = System.Convert.ToDecimal( udfValue, CultureInfo.InvariantCulture );
                             }
                             break;
                         case "MaxPressure":
-                            if (udfPrescription.TryGetValue( "Maximum Pressure", out _temp ))
+                            if (udfPrescription.TryGetValue( "Maximum Pressure", out udfValue ))
                             {
-                                deviceRxSetting.CurrentValue = System.Convert.ToDecimal( _temp, CultureInfo.InvariantCulture );
+                                deviceRxSetting.CurrentValue = System.Convert.ToDecimal( udfValue, CultureInfo.InvariantCulture );
                             }
                             break;
                         case "CPAP":
-                            if (udfPrescription.TryGetValue( "CPAPSetting", out _temp ))
+                            if (udfPrescription.TryGetValue( "CPAPSetting", out udfValue ))
                             {
-                                deviceRxSetting.CurrentValue = System.Convert.ToDecimal( _temp, CultureInfo.InvariantCulture );
+                                deviceRxSetting.CurrentValue = System.Convert.ToDecimal( udfValue, CultureInfo.InvariantCulture );
                             }
                             break;
 
                         case "IPAP":
-                            if (udfPrescription.TryGetValue( "IPAPSetting", out _temp ))
+                            if (udfPrescription.TryGetValue( "IPAPSetting", out udfValue ))
                             {
-                                deviceRxSetting.CurrentValue = System.Convert.ToDecimal( _temp, CultureInfo.InvariantCulture );
+                                deviceRxSetting.CurrentValue = System.Convert.ToDecimal( udfValue, CultureInfo.InvariantCulture );
                             }
                             break;
 
                         case "EPAP":
-                            if (udfPrescription.TryGetValue( "EPAPSetting", out _temp ))
+                            if (udfPrescription.TryGetValue( "EPAPSetting", out udfValue ))
                             {
-                                deviceRxSetting.CurrentValue = System.Convert.ToDecimal( _temp, CultureInfo.InvariantCulture );
+                                deviceRxSetting.CurrentValue = System.Convert.ToDecimal( udfValue, CultureInfo.InvariantCulture );
                             }
                             break;
 
                         case "MaxIPAP":
-                            if (udfPrescription.TryGetValue( "MaxIPAPSetting", out _temp ))
+                            if (udfPrescription.TryGetValue( "MaxIPAPSetting", out udfValue ))
                             {
-                                deviceRxSetting.CurrentValue = System.Convert.ToDecimal( _temp, CultureInfo.InvariantCulture );
+                                deviceRxSetting.CurrentValue = System.Convert.ToDecimal( udfValue, CultureInfo.InvariantCulture );
                             }
                             break;
 
                         case "MinEPAP":
-                            if (udfPrescription.TryGetValue( "MinEPAPSetting", out _temp ))
+                            if (udfPrescription.TryGetValue( "MinEPAPSetting", out udfValue ))
                             {
-                                deviceRxSetting.CurrentValue = System.Convert.ToDecimal( _temp, CultureInfo.InvariantCulture );
+                                deviceRxSetting.CurrentValue = System.Convert.ToDecimal( udfValue, CultureInfo.InvariantCulture );
                             }
                             break;
 
                         case "MaxPressureSupport":
-                            if (udfPrescription.TryGetValue( "MaxPressureSupportSetting", out _temp ))
+                            if (udfPrescription.TryGetValue( "MaxPressureSupportSetting", out udfValue ))
                             {
-                                deviceRxSetting.CurrentValue = System.Convert.ToDecimal( _temp, CultureInfo.InvariantCulture );
+                                deviceRxSetting.CurrentValue = System.Convert.ToDecimal( udfValue, CultureInfo.InvariantCulture );
                             }
                             break;
 
                         case "MinPressureSupport":
-                            if (udfPrescription.TryGetValue( "MinPressureSupportSetting", out _temp ))
+                            if (udfPrescription.TryGetValue( "MinPressureSupportSetting", out udfValue ))
                             {
-                                deviceRxSetting.CurrentValue = System.Convert.ToDecimal( _temp, CultureInfo.InvariantCulture );
+                                deviceRxSetting.CurrentValue = System.Convert.ToDecimal( udfValue, CultureInfo.InvariantCulture );
                             }
                             break;
 
                         // The auto-trial limits reuse the same reported minimum and maximum
                         // pressures as MinPressure and MaxPressure.
                         case "AutoTrialMin":
-                            if (udfPrescription.TryGetValue( "Minimum Pressure", out _temp ))
+                            if (udfPrescription.TryGetValue( "Minimum Pressure", out udfValue ))
                             {
-                                deviceRxSetting.CurrentValue = System.Convert.ToDecimal( _temp, CultureInfo.InvariantCulture );
+                                deviceRxSetting.CurrentValue = System.Convert.ToDecimal( udfValue, CultureInfo.InvariantCulture );
                             }
                             break;
 
                         case "AutoTrialMax":
-                            if (udfPrescription.TryGetValue( "Maximum Pressure", out _temp ))
+                            if (udfPrescription.TryGetValue( "Maximum Pressure", out udfValue ))
                             {
-                                deviceRxSetting.CurrentValue = System.Convert.ToDecimal( _temp, CultureInfo.InvariantCulture );
+                                deviceRxSetting.CurrentValue = System.Convert.ToDecimal( udfValue, CultureInfo.InvariantCulture );
                             }
                             break;
 
                         case "CPAPCheckPressure":
-                            if (udfPrescription.TryGetValue( "BaselineCPAPCheckSetting", out _temp ))
+                            if (udfPrescription.TryGetValue( "BaselineCPAPCheckSetting", out udfValue ))
                             {
                                 // This exact text (any case) means "take the 90 percent value". If
                                 // NinetyPctCPAPCheckSetting is then absent, the value stays null.
                                 // Any other text is parsed directly as a decimal pressure.
-                                if (String.Equals( _temp, "Use 90 Percent AutoTrial Pressure", StringComparison.OrdinalIgnoreCase ))
+                                if (String.Equals( udfValue, "Use 90 Percent AutoTrial Pressure", StringComparison.OrdinalIgnoreCase ))
                                 {
-                                    if (udfPrescription.TryGetValue( "NinetyPctCPAPCheckSetting", out _temp ))
+                                    if (udfPrescription.TryGetValue( "NinetyPctCPAPCheckSetting", out udfValue ))
                                     {
-                                        deviceRxSetting.CurrentValue = System.Convert.ToDecimal( _temp, CultureInfo.InvariantCulture );
+                                        deviceRxSetting.CurrentValue = System.Convert.ToDecimal( udfValue, CultureInfo.InvariantCulture );
                                     }
                                 }
                                 else
                                 {
-                                    deviceRxSetting.CurrentValue = System.Convert.ToDecimal( _temp, CultureInfo.InvariantCulture );
+                                    deviceRxSetting.CurrentValue = System.Convert.ToDecimal( udfValue, CultureInfo.InvariantCulture );
                                 }
                             }
                             break;
 
                         case "OptiStart":
-                            if (udfPrescription.TryGetValue( "EnableOptiStart", out _temp ))
+                            if (udfPrescription.TryGetValue( "EnableOptiStart", out udfValue ))
                             {
                                 // The text must parse as a Boolean ("True"/"False", any case),
                                 // which is then stored as 1 or 0. Other text makes
                                 // Convert.ToBoolean throw a FormatException.
-                                deviceRxSetting.CurrentValue = System.Convert.ToInt32( System.Convert.ToBoolean( _temp, CultureInfo.InvariantCulture ), CultureInfo.InvariantCulture );
+                                deviceRxSetting.CurrentValue = System.Convert.ToInt32( System.Convert.ToBoolean( udfValue, CultureInfo.InvariantCulture ), CultureInfo.InvariantCulture );
                             }
                             break;
 
                         case "EZStart":
-                            if (udfPrescription.TryGetValue( "GPAPActive", out _temp ))
+                            if (udfPrescription.TryGetValue( "GPAPActive", out udfValue ))
                             {
                                 // EZStart uses 1 for active and 2 for inactive, not 1 and 0. When
                                 // GPAPActive is absent, the definition default applies.
-                                if (System.Convert.ToBoolean( _temp, CultureInfo.InvariantCulture ) == true)
+                                if (System.Convert.ToBoolean( udfValue, CultureInfo.InvariantCulture ) == true)
                                 {
                                     deviceRxSetting.CurrentValue = 1;
                                 }
@@ -314,9 +314,9 @@ namespace Encore.BL.PrescriptionConversion
                             }
                             break;
                         case "RampEnabled":
-                            if (udfPrescription.TryGetValue( "Ramp Time", out _temp ))
+                            if (udfPrescription.TryGetValue( "Ramp Time", out udfValue ))
                             {
-                                if (string.Equals( _temp, "Disabled", StringComparison.OrdinalIgnoreCase ))
+                                if (string.Equals( udfValue, "Disabled", StringComparison.OrdinalIgnoreCase ))
                                 {
                                     deviceRxSetting.CurrentValue = 0;
                                 }
@@ -328,9 +328,9 @@ namespace Encore.BL.PrescriptionConversion
                             break;
 
                         case "RampTime":
-                            if (udfPrescription.TryGetValue( "Ramp Time", out _temp ))
+                            if (udfPrescription.TryGetValue( "Ramp Time", out udfValue ))
                             {
-                                if (string.Equals( _temp, "Disabled", StringComparison.OrdinalIgnoreCase ))
+                                if (string.Equals( udfValue, "Disabled", StringComparison.OrdinalIgnoreCase ))
                                 {
                                     // A disabled ramp keeps the last ramp time rather than writing
                                     // a number. "Disabled" cannot be parsed as an Int32.
@@ -345,18 +345,18 @@ namespace Encore.BL.PrescriptionConversion
                                 }
                                 else
                                 {
-                                    deviceRxSetting.CurrentValue = System.Convert.ToInt32( _temp, CultureInfo.InvariantCulture );
+                                    deviceRxSetting.CurrentValue = System.Convert.ToInt32( udfValue, CultureInfo.InvariantCulture );
                                 }
                             }
                             break;
 
                         case "RampStartPressure":
-                            if (udfPrescription.TryGetValue( "Ramp Time", out _temp ))
+                            if (udfPrescription.TryGetValue( "Ramp Time", out udfValue ))
                             {
                                 // When ramp is disabled, the device does not report a usable start
                                 // pressure. The previous prescription's value is kept so it is not
                                 // lost, and the definition default is used if there is none.
-                                if (string.Equals( _temp, "Disabled", StringComparison.OrdinalIgnoreCase ))
+                                if (string.Equals( udfValue, "Disabled", StringComparison.OrdinalIgnoreCase ))
                                 {
                                     if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey( displaysetting.Id ))
                                     {
@@ -367,11 +367,11 @@ namespace Encore.BL.PrescriptionConversion
                                         deviceRxSetting.CurrentValue = displaysetting.CurrentValue;
                                     }
                                 }
-                                else if (udfPrescription.TryGetValue( "Ramp Start Pressure", out _temp ))
+                                else if (udfPrescription.TryGetValue( "Ramp Start Pressure", out udfValue ))
                                 {
                                     // The start pressure itself may also read "Disabled". That
                                     // case uses the same fallback as a disabled ramp time.
-                                    if (string.Equals( _temp, "Disabled", StringComparison.OrdinalIgnoreCase ))
+                                    if (string.Equals( udfValue, "Disabled", StringComparison.OrdinalIgnoreCase ))
                                     {
                                         if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey( displaysetting.Id ))
                                         {
@@ -384,7 +384,7 @@ namespace Encore.BL.PrescriptionConversion
                                     }
                                     else
                                     {
-                                        deviceRxSetting.CurrentValue = System.Convert.ToDecimal( _temp, CultureInfo.InvariantCulture );
+                                        deviceRxSetting.CurrentValue = System.Convert.ToDecimal( udfValue, CultureInfo.InvariantCulture );
                                     }
                                 }
                             }
@@ -393,9 +393,9 @@ namespace Encore.BL.PrescriptionConversion
                         // Rise time lock falls back to the definition default when the key is
                         // absent. The other lock settings below have no fallback and stay null.
                         case "RiseTimeLock":
-                            if (udfPrescription.TryGetValue( "Comfort Feature Locked", out _temp ))
+                            if (udfPrescription.TryGetValue( "Comfort Feature Locked", out udfValue ))
                             {
-                                deviceRxSetting.CurrentValue = System.Convert.ToInt32( System.Convert.ToBoolean( _temp, CultureInfo.InvariantCulture ), CultureInfo.InvariantCulture );
+                                deviceRxSetting.CurrentValue = System.Convert.ToInt32( System.Convert.ToBoolean( udfValue, CultureInfo.InvariantCulture ), CultureInfo.InvariantCulture );
                             }
                             else
                             {
@@ -408,18 +408,18 @@ namespace Encore.BL.PrescriptionConversion
                         case "PFlexLock":
                         case "AFlexLock":
                         case "BasicFlexLock":
-                            if (udfPrescription.TryGetValue( "Comfort Feature Locked", out _temp ))
+                            if (udfPrescription.TryGetValue( "Comfort Feature Locked", out udfValue ))
                             {
-                                deviceRxSetting.CurrentValue = System.Convert.ToInt32( System.Convert.ToBoolean( _temp, CultureInfo.InvariantCulture ), CultureInfo.InvariantCulture );
+                                deviceRxSetting.CurrentValue = System.Convert.ToInt32( System.Convert.ToBoolean( udfValue, CultureInfo.InvariantCulture ), CultureInfo.InvariantCulture );
                             }
                             break;
                         case "CFlexSetting":
                         case "AFlexSetting":
                         case "CFlexPlusSetting":
                         case "BiFlexSetting":
-                            if (udfPrescription.TryGetValue( "Comfort Setting", out _temp ))
+                            if (udfPrescription.TryGetValue( "Comfort Setting", out udfValue ))
                             {
-                                deviceRxSetting.CurrentValue = System.Convert.ToInt32( _temp, CultureInfo.InvariantCulture );
+                                deviceRxSetting.CurrentValue = System.Convert.ToInt32( udfValue, CultureInfo.InvariantCulture );
                             }
                             break;
 
@@ -428,9 +428,9 @@ namespace Encore.BL.PrescriptionConversion
                         // default.
                         case "RiseTimeSetting":
                         case "BasicFlexSetting":
-                            if (udfPrescription.TryGetValue( "Comfort Setting", out _temp ))
+                            if (udfPrescription.TryGetValue( "Comfort Setting", out udfValue ))
                             {
-                                deviceRxSetting.CurrentValue = System.Convert.ToInt32( _temp, CultureInfo.InvariantCulture );
+                                deviceRxSetting.CurrentValue = System.Convert.ToInt32( udfValue, CultureInfo.InvariantCulture );
                             }
                             else
                             {
@@ -439,9 +439,9 @@ namespace Encore.BL.PrescriptionConversion
                             break;
 
                         case "HumidificationMode":
-                            if (udfPrescription.TryGetValue( "HumidificationMethod", out _temp ))
+                            if (udfPrescription.TryGetValue( "HumidificationMethod", out udfValue ))
                             {
-                                switch (_temp)
+                                switch (udfValue)
                                 {
                                     // These names are matched case-sensitively. Any other text
                                     // keeps the previous HumidificationMode or the definition
@@ -470,9 +470,9 @@ namespace Encore.BL.PrescriptionConversion
                             break;
 
                         case "HumidifierSetting":
-                            if (udfPrescription.TryGetValue( "HumidifierSetting", out _temp ))
+                            if (udfPrescription.TryGetValue( "HumidifierSetting", out udfValue ))
                             {
-                                deviceRxSetting.CurrentValue = System.Convert.ToInt32( _temp, CultureInfo.InvariantCulture );
+                                deviceRxSetting.CurrentValue = System.Convert.ToInt32( udfValue, CultureInfo.InvariantCulture );
                             }
                             else
                             {
@@ -488,9 +488,9 @@ namespace Encore.BL.PrescriptionConversion
                             break;
 
                         case "TubeTemp":
-                            if (udfPrescription.TryGetValue( "HeatedTubeSetting", out _temp ))
+                            if (udfPrescription.TryGetValue( "HeatedTubeSetting", out udfValue ))
                             {
-                                deviceRxSetting.CurrentValue = System.Convert.ToInt32( _temp, CultureInfo.InvariantCulture );
+                                deviceRxSetting.CurrentValue = System.Convert.ToInt32( udfValue, CultureInfo.InvariantCulture );
                             }
                             else
                             {
@@ -506,13 +506,13 @@ namespace Encore.BL.PrescriptionConversion
                             break;
 
                         case "HumidityLevel":
-                            Boolean humiditypresent = udfPrescription.TryGetValue( "HumidityLevelSetting", out _temp );
+                            Boolean humiditypresent = udfPrescription.TryGetValue( "HumidityLevelSetting", out udfValue );
                             // A level of zero or less counts as not reported, so the previous
                             // prescription or the definition default is used instead. For example,
                             // "0" falls back and "3" gives 3.
-                            if (humiditypresent && System.Convert.ToInt32( _temp ) > 0)
+                            if (humiditypresent && System.Convert.ToInt32( udfValue ) > 0)
                             {
-                                deviceRxSetting.CurrentValue = System.Convert.ToInt32( _temp, CultureInfo.InvariantCulture );
+                                deviceRxSetting.CurrentValue = System.Convert.ToInt32( udfValue, CultureInfo.InvariantCulture );
                             }
                             else
                             {
@@ -527,23 +527,23 @@ namespace Encore.BL.PrescriptionConversion
                             }
                             break;
                         case "MaskResistance":
-                            if (udfPrescription.TryGetValue( "Mask Resistance Setting", out _temp ))
+                            if (udfPrescription.TryGetValue( "Mask Resistance Setting", out udfValue ))
                             {
-                                deviceRxSetting.CurrentValue = System.Convert.ToInt32( _temp, CultureInfo.InvariantCulture );
+                                deviceRxSetting.CurrentValue = System.Convert.ToInt32( udfValue, CultureInfo.InvariantCulture );
                             }
                             break;
 
                         case "MaskResistanceLock":
-                            if (udfPrescription.TryGetValue( "Lock Mask Resistance", out _temp ))
+                            if (udfPrescription.TryGetValue( "Lock Mask Resistance", out udfValue ))
                             {
-                                deviceRxSetting.CurrentValue = System.Convert.ToInt32( System.Convert.ToBoolean( _temp, CultureInfo.InvariantCulture ), CultureInfo.InvariantCulture );
+                                deviceRxSetting.CurrentValue = System.Convert.ToInt32( System.Convert.ToBoolean( udfValue, CultureInfo.InvariantCulture ), CultureInfo.InvariantCulture );
                             }
                             break;
 
                         case "TubingType":
-                            if (udfPrescription.TryGetValue( "Tubing Type Setting", out _temp ))
+                            if (udfPrescription.TryGetValue( "Tubing Type Setting", out udfValue ))
                             {
-                                int tubingType = System.Convert.ToInt32( _temp, CultureInfo.InvariantCulture );
+                                int tubingType = System.Convert.ToInt32( udfValue, CultureInfo.InvariantCulture );
                                 switch (tubingType)
                                 {
                                     // Only 1 and 0 are mapped: 1 becomes 15 and 0 becomes 22. Any
@@ -558,25 +558,25 @@ namespace Encore.BL.PrescriptionConversion
                             }
                             break;
                         case "TubingTypeLock":
-                            if (udfPrescription.TryGetValue( "Lock Tubing Type", out _temp ))
+                            if (udfPrescription.TryGetValue( "Lock Tubing Type", out udfValue ))
                             {
-                                deviceRxSetting.CurrentValue = System.Convert.ToInt32( System.Convert.ToBoolean( _temp, CultureInfo.InvariantCulture ), CultureInfo.InvariantCulture );
+                                deviceRxSetting.CurrentValue = System.Convert.ToInt32( System.Convert.ToBoolean( udfValue, CultureInfo.InvariantCulture ), CultureInfo.InvariantCulture );
                             }
                             break;
 
                         case "AltitudeCompensation":
-                            if (udfPrescription.TryGetValue( "Altitude", out _temp ))
+                            if (udfPrescription.TryGetValue( "Altitude", out udfValue ))
                             {
                                 // The reported altitude is one higher than the stored value. For
                                 // example, "3" is stored as 2 and "1" as 0.
-                                deviceRxSetting.CurrentValue = System.Convert.ToInt32( _temp, CultureInfo.InvariantCulture ) - 1;
+                                deviceRxSetting.CurrentValue = System.Convert.ToInt32( udfValue, CultureInfo.InvariantCulture ) - 1;
                             }
                             break;
 
                         case "AutoOn":
-                            if (udfPrescription.TryGetValue( "Auto On", out _temp ))
+                            if (udfPrescription.TryGetValue( "Auto On", out udfValue ))
                             {
-                                switch (_temp)
+                                switch (udfValue)
                                 {
                                     // Only the exact texts "Disable" and "Enable" are mapped, to 0
                                     // and 1. Anything else leaves the value null.
@@ -591,9 +591,9 @@ namespace Encore.BL.PrescriptionConversion
                             break;
 
                         case "AutoOff":
-                            if (udfPrescription.TryGetValue( "Auto Off", out _temp ))
+                            if (udfPrescription.TryGetValue( "Auto Off", out udfValue ))
                             {
-                                switch (_temp)
+                                switch (udfValue)
                                 {
                                     case "Disable":
                                         deviceRxSetting.CurrentValue = 0;
@@ -606,9 +606,9 @@ namespace Encore.BL.PrescriptionConversion
                             break;
 
                         case "MaskAlert":
-                            if (udfPrescription.TryGetValue( "Mask Alert", out _temp ))
+                            if (udfPrescription.TryGetValue( "Mask Alert", out udfValue ))
                             {
-                                switch (_temp)
+                                switch (udfValue)
                                 {
                                     case "Disable":
                                         deviceRxSetting.CurrentValue = 0;
@@ -621,15 +621,15 @@ namespace Encore.BL.PrescriptionConversion
                             break;
 
                         case "ViewOptionalScreen":
-                            if (udfPrescription.TryGetValue( "Allow User To View Optional Screens", out _temp ))
+                            if (udfPrescription.TryGetValue( "Allow User To View Optional Screens", out udfValue ))
                             {
-                                deviceRxSetting.CurrentValue = System.Convert.ToInt32( System.Convert.ToBoolean( _temp, CultureInfo.InvariantCulture ), CultureInfo.InvariantCulture );
+                                deviceRxSetting.CurrentValue = System.Convert.ToInt32( System.Convert.ToBoolean( udfValue, CultureInfo.InvariantCulture ), CultureInfo.InvariantCulture );
                             }
                             break;
                         case "AutoTrialDuration":
-                            if (udfPrescription.TryGetValue( "AutoTrialDuration", out _temp ))
+                            if (udfPrescription.TryGetValue( "AutoTrialDuration", out udfValue ))
                             {
-                                deviceRxSetting.CurrentValue = System.Convert.ToInt32( _temp, CultureInfo.InvariantCulture );
+                                deviceRxSetting.CurrentValue = System.Convert.ToInt32( udfValue, CultureInfo.InvariantCulture );
                             }
                             break;
                         // Any setting with no mapping from the device keeps the patient's previous
