@@ -96,11 +96,11 @@ namespace Encore.BL.PrescriptionConversion
 
             // Mode and ModeAttribute are added first, ahead of the definition settings, in group
             // 0.
-            var deviceRxSetting = new DeviceRxSetting("Mode", typeof(string), modeDisplayText);
-            var deviceModeRxSetting = new DeviceRxSetting("ModeAttribute", typeof(string), modeAttributeDisplayText);
+            var modeRxSetting = new DeviceRxSetting("Mode", typeof(string), modeDisplayText);
+            var modeAttributeRxSetting = new DeviceRxSetting("ModeAttribute", typeof(string), modeAttributeDisplayText);
 
-            newRxData.DeviceRxSettings[0].Add(deviceRxSetting.ID, deviceRxSetting);
-            newRxData.DeviceRxSettings[0].Add(deviceModeRxSetting.ID,deviceModeRxSetting);
+            newRxData.DeviceRxSettings[0].Add(modeRxSetting.ID, modeRxSetting);
+            newRxData.DeviceRxSettings[0].Add(modeAttributeRxSetting.ID,modeAttributeRxSetting);
 
             newRxData.Device = deviceCode;
             newRxData.InteractionTime = interactionTime; 
@@ -111,7 +111,7 @@ namespace Encore.BL.PrescriptionConversion
             // Transform prescription only for Vent 
             var uiDefintion = DeviceDefinitionUtilities.GetDeviceDefinition(typeof(DeviceDefinitionBO),deviceCode, "NA" ,modeDisplayText,modeAttributeDisplayText);
             // Values are merged into newRxData in place.
-            this.convert(udfPrescription, uiDefintion, newRxData);
+            this.TransformUDFRxtoDeviceRx(udfPrescription, uiDefintion, newRxData);
 
             return newRxData;
         }
@@ -122,7 +122,7 @@ namespace Encore.BL.PrescriptionConversion
         /// differs from the setting ID. For example, "MaxIPAP" is read from "IPAPMax" and
         /// "BreathRate" from "BackupBreathSetting".
         /// </summary>
-        private void convert(Dictionary<string, string> udfPrescription,
+        private void TransformUDFRxtoDeviceRx(Dictionary<string, string> udfPrescription,
             DeviceUIPrescriptionDefinition uiDefintion,
             DeviceRxData newRxData)
         {
@@ -425,15 +425,15 @@ namespace Encore.BL.PrescriptionConversion
                         case "RampStartPressure":
                             {
                                 decimal? value = null;
-                                string ramSettingValue;
-                                if (udfPrescription.TryGetValue("Ramp Start Pressure", out ramSettingValue))
+                                string rampSettingValue;
+                                if (udfPrescription.TryGetValue("Ramp Start Pressure", out rampSettingValue))
                                 {
-                                    var ramPressure = this.ParseDecimal(ramSettingValue);
-                                    if (ramPressure.HasValue)
+                                    var rampPressure = this.ParseDecimal(rampSettingValue);
+                                    if (rampPressure.HasValue)
                                     {
                                         value =
                                             this.ParseDecimal(
-                                                ramPressure.Value.ToString("f1",
+                                                rampPressure.Value.ToString("f1",
                                                     CultureInfo.InvariantCulture));
                                     }
                                  
