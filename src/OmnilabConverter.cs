@@ -117,7 +117,7 @@ namespace Encore.BL.PrescriptionConversion
                 typeof(DeviceDefinitionBO),
                 rxDataDeviceCode, "NA", rxDataMode, rxDataModeAttribute);
 
-            convert(udfPrescription, newRxDefinition, newRxData);
+            TransformUDFRxtoDeviceRx(udfPrescription, newRxDefinition, newRxData);
 
             return newRxData;
         }
@@ -128,19 +128,19 @@ namespace Encore.BL.PrescriptionConversion
         /// 0 with Dictionary.Add, so a setting ID that appears twice, or one that equals "Mode" or
         /// "ModeAttribute", throws ArgumentException.
         /// </summary>
-        private void convert(Dictionary<string, string> udfPrescription, DeviceUIPrescriptionDefinition uiDefintion,
+        private void TransformUDFRxtoDeviceRx(Dictionary<string, string> udfPrescription, DeviceUIPrescriptionDefinition uiDefintion,
             DeviceRxData newRxData)
         {
-            foreach (DeviceDisplaySettingGroup DeviceDisplaySettingGroup in uiDefintion.DisplaySettingsGroups.Values)
+            foreach (DeviceDisplaySettingGroup displaySettingGroup in uiDefintion.DisplaySettingsGroups.Values)
             {
-                foreach (DeviceDisplaySetting DeviceDisplaySetting in DeviceDisplaySettingGroup.DisplaySettings)
+                foreach (DeviceDisplaySetting displaySetting in displaySettingGroup.DisplaySettings)
                 {
                     // CurrentValue starts as null. Cases that have no else branch leave it null
                     // when the device value is missing, rather than falling back to the default.
                     DeviceRxSetting mappedSetting = new DeviceRxSetting
                     {
-                        ID = DeviceDisplaySetting.Id,
-                        ValueType = DeviceDisplaySetting.ValueType,
+                        ID = displaySetting.Id,
+                        ValueType = displaySetting.ValueType,
                         CurrentValue = null
                     };
 
@@ -151,7 +151,7 @@ namespace Encore.BL.PrescriptionConversion
                     // the invariant culture, so "12.5" reads as 12.5 whatever the server locale. A
                     // value that cannot be parsed throws FormatException and aborts the whole
                     // conversion.
-                    switch (DeviceDisplaySetting.Id)
+                    switch (displaySetting.Id)
                     {
                         case "CPAP":
                             if (udfPrescription.TryGetValue("CPAPPressure", out udfPrescriptionValue))
@@ -201,7 +201,7 @@ namespace Encore.BL.PrescriptionConversion
                             }
                             else
                             {
-                                mappedSetting.CurrentValue = DeviceDisplaySetting.CurrentValue;
+                                mappedSetting.CurrentValue = displaySetting.CurrentValue;
                             }
                             break;
 
@@ -279,7 +279,7 @@ namespace Encore.BL.PrescriptionConversion
                                         break;
 
                                     default:
-                                        mappedSetting.CurrentValue = DeviceDisplaySetting.CurrentValue;
+                                        mappedSetting.CurrentValue = displaySetting.CurrentValue;
                                         break;
                                 }
                             }
@@ -292,7 +292,7 @@ namespace Encore.BL.PrescriptionConversion
                             }
                             else
                             {
-                                mappedSetting.CurrentValue = DeviceDisplaySetting.CurrentValue;
+                                mappedSetting.CurrentValue = displaySetting.CurrentValue;
                             }
                             break;
 
@@ -303,21 +303,21 @@ namespace Encore.BL.PrescriptionConversion
                             }
                             else
                             {
-                                mappedSetting.CurrentValue = DeviceDisplaySetting.CurrentValue;
+                                mappedSetting.CurrentValue = displaySetting.CurrentValue;
                             }
                             break;
 
                         case "HumidityLevel":
-                            var humiditySessionHumidUsage = udfPrescription.TryGetValue("HumidityLevelSetting", out udfPrescriptionValue);
+                            var hasHumidityLevel = udfPrescription.TryGetValue("HumidityLevelSetting", out udfPrescriptionValue);
                             // A level of 0 or below is treated as unset, so the default is kept.
                             // For example, "0" keeps the default and "3" becomes 3.
-                            if (humiditySessionHumidUsage && System.Convert.ToInt32(udfPrescriptionValue, CultureInfo.InvariantCulture) > 0)
+                            if (hasHumidityLevel && System.Convert.ToInt32(udfPrescriptionValue, CultureInfo.InvariantCulture) > 0)
                             {
                                 mappedSetting.CurrentValue = System.Convert.ToInt32(udfPrescriptionValue, CultureInfo.InvariantCulture);
                             }
                             else
                             {
-                                mappedSetting.CurrentValue = DeviceDisplaySetting.CurrentValue;
+                                mappedSetting.CurrentValue = displaySetting.CurrentValue;
                             }
                             break;
 
@@ -328,7 +328,7 @@ namespace Encore.BL.PrescriptionConversion
                             }
                             else
                             {
-                                mappedSetting.CurrentValue = DeviceDisplaySetting.CurrentValue;
+                                mappedSetting.CurrentValue = displaySetting.CurrentValue;
                             }
                             break;
 
@@ -342,7 +342,7 @@ namespace Encore.BL.PrescriptionConversion
                             }
                             else
                             {
-                                mappedSetting.CurrentValue = DeviceDisplaySetting.CurrentValue;
+                                mappedSetting.CurrentValue = displaySetting.CurrentValue;
                             }
                             break;
 
@@ -353,7 +353,7 @@ namespace Encore.BL.PrescriptionConversion
                             }
                             else
                             {
-                                mappedSetting.CurrentValue = DeviceDisplaySetting.CurrentValue;
+                                mappedSetting.CurrentValue = displaySetting.CurrentValue;
                             }
                             break;
 
@@ -364,7 +364,7 @@ namespace Encore.BL.PrescriptionConversion
                             }
                             else
                             {
-                                mappedSetting.CurrentValue = DeviceDisplaySetting.CurrentValue;
+                                mappedSetting.CurrentValue = displaySetting.CurrentValue;
                             }
                             break;
 
@@ -384,7 +384,7 @@ namespace Encore.BL.PrescriptionConversion
                             }
                             else
                             {
-                                mappedSetting.CurrentValue = DeviceDisplaySetting.CurrentValue;
+                                mappedSetting.CurrentValue = displaySetting.CurrentValue;
                             }
                             break;
 
@@ -402,7 +402,7 @@ namespace Encore.BL.PrescriptionConversion
                             }
                             else
                             {
-                                mappedSetting.CurrentValue = DeviceDisplaySetting.CurrentValue;
+                                mappedSetting.CurrentValue = displaySetting.CurrentValue;
                             }
                             break;
 
@@ -420,7 +420,7 @@ namespace Encore.BL.PrescriptionConversion
                             }
                             else
                             {
-                                mappedSetting.CurrentValue = DeviceDisplaySetting.CurrentValue;
+                                mappedSetting.CurrentValue = displaySetting.CurrentValue;
                             }
                             break;
 
@@ -438,7 +438,7 @@ namespace Encore.BL.PrescriptionConversion
                             }
                             else
                             {
-                                mappedSetting.CurrentValue = DeviceDisplaySetting.CurrentValue;
+                                mappedSetting.CurrentValue = displaySetting.CurrentValue;
                             }
                             break;
 
@@ -458,7 +458,7 @@ namespace Encore.BL.PrescriptionConversion
                             }
                             else
                             {
-                                mappedSetting.CurrentValue = DeviceDisplaySetting.CurrentValue;
+                                mappedSetting.CurrentValue = displaySetting.CurrentValue;
                             }
                             break;
 
@@ -541,7 +541,7 @@ namespace Encore.BL.PrescriptionConversion
                             }
                             else
                             {
-                                mappedSetting.CurrentValue = DeviceDisplaySetting.CurrentValue;
+                                mappedSetting.CurrentValue = displaySetting.CurrentValue;
                             }
                             break;
 
@@ -552,7 +552,7 @@ namespace Encore.BL.PrescriptionConversion
                             }
                             else
                             {
-                                mappedSetting.CurrentValue = DeviceDisplaySetting.CurrentValue;
+                                mappedSetting.CurrentValue = displaySetting.CurrentValue;
                             }
                             break;
 
@@ -577,7 +577,7 @@ namespace Encore.BL.PrescriptionConversion
                             {
                                 if (udfPrescriptionValue.Equals("Disabled", StringComparison.OrdinalIgnoreCase))
                                 {
-                                    mappedSetting.CurrentValue = DeviceDisplaySetting.CurrentValue;
+                                    mappedSetting.CurrentValue = displaySetting.CurrentValue;
                                 }
                                 else
                                 {
@@ -595,7 +595,7 @@ namespace Encore.BL.PrescriptionConversion
                             }
                             else
                             {
-                                mappedSetting.CurrentValue = DeviceDisplaySetting.CurrentValue;
+                                mappedSetting.CurrentValue = displaySetting.CurrentValue;
                             }
                             break;
 
@@ -618,7 +618,7 @@ namespace Encore.BL.PrescriptionConversion
                         // A setting the device does not report always takes the definition
                         // default.
                         default:
-                            mappedSetting.CurrentValue = DeviceDisplaySetting.CurrentValue;
+                            mappedSetting.CurrentValue = displaySetting.CurrentValue;
                             break;
                     }
 
