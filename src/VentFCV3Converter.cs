@@ -13,7 +13,7 @@ using Encore.Utilities;
 
 namespace Encore.BL.PrescriptionConversion
 {
-    using PSTDV6 = Zentevik.Obtedex.TherapyDataContainers.PSTD;
+    using PSTD = Zentevik.Obtedex.TherapyDataContainers.PSTD;
     using PTD = Zentevik.Obtedex.TherapyDataContainers.PTD.PatientTherapyDeviceData;
     /// <summary>
     ///     Class which converts VentFCV3 device PSTD & PTD information to Rx site
@@ -51,15 +51,15 @@ namespace Encore.BL.PrescriptionConversion
         /// <param name="sessionInfo">PSTD Container</param>
         /// <returns>Device Prescription</returns>
 
-        public DeviceRxData Convert(int patientID, PSTDV6.SessionInfo sessionInfo, DeviceRxData patientsPreviousRx, double timeZoneOffSet)
+        public DeviceRxData Convert(int patientID, PSTD.SessionInfo sessionInfo, DeviceRxData patientsPreviousRx, double timeZoneOffSet)
         {
             // The cast throws InvalidCastException for any SessionInfo that is not SessionInfoV6.
             // This converter takes only version 6 session data.
-            var sessionEndTime = Utility.ToUTCTime(((PSTDV6.V6.SessionInfoV6)sessionInfo).EndTime, timeZoneOffSet);
+            var sessionEndTime = Utility.ToUTCTime(((PSTD.V6.SessionInfoV6)sessionInfo).EndTime, timeZoneOffSet);
 
-            return this.Convert(patientID, patientsPreviousRx, sessionEndTime, ((PSTDV6.V6.SessionInfoV6)sessionInfo).TherapyMode,
-                                ((PSTDV6.V6.SessionInfoV6)sessionInfo).DeviceModelNumber, ((PSTDV6.V6.SessionInfoV6)sessionInfo).DeviceSerialNumber,
-                                ((PSTDV6.V6.SessionInfoV6)sessionInfo).Prescription);
+            return this.Convert(patientID, patientsPreviousRx, sessionEndTime, ((PSTD.V6.SessionInfoV6)sessionInfo).TherapyMode,
+                                ((PSTD.V6.SessionInfoV6)sessionInfo).DeviceModelNumber, ((PSTD.V6.SessionInfoV6)sessionInfo).DeviceSerialNumber,
+                                ((PSTD.V6.SessionInfoV6)sessionInfo).Prescription);
         }
 
         /// <summary>
@@ -305,8 +305,8 @@ namespace Encore.BL.PrescriptionConversion
                             // A HumidityLevelSetting of 0 or below counts as missing and the
                             // definition default is used. The first ToInt32 parses with the
                             // current culture, not the invariant one.
-                            bool tmpBool = udfPrescription.TryGetValue("HumidityLevelSetting", out udfValue);
-                            if (tmpBool && System.Convert.ToInt32(udfValue) > 0)
+                            bool hasHumidityLevel = udfPrescription.TryGetValue("HumidityLevelSetting", out udfValue);
+                            if (hasHumidityLevel && System.Convert.ToInt32(udfValue) > 0)
                                 rxSetting.CurrentValue = System.Convert.ToInt32(udfValue, CultureInfo.InvariantCulture);
                             else rxSetting.CurrentValue = displaySetting.CurrentValue;
                             break;
