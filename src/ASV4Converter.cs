@@ -358,7 +358,7 @@ namespace Encore.BL.PrescriptionConversion
                                     }
                                     else
                                     {
-                                        rxSetting.CurrentValue = -2; /* No Change */
+                                        rxSetting.CurrentValue = (int)TriState.NoChange;
                                     }
                                 }
                             }
