@@ -221,7 +221,7 @@ namespace Encore.BL.PrescriptionConversion
             deviceRx.CreatePrescription();
             deviceRx.PatientID = patientID;
 
-            // Mode and ModeAttribute are added first. The definition lookup on line 208 uses the
+            // Mode and ModeAttribute are added first. The definition lookup below uses the
             // same modeName and modeAttribute, so the stored mode and the copied settings come
             // from one definition.
             DeviceRxSetting unitModeSetting = new DeviceRxSetting("Mode", typeof(string), modeName);
