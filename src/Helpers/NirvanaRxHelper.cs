@@ -240,10 +240,10 @@ namespace Encore.BL.PrescriptionConversion.Helpers
         }
         public int? HumidificationMode {
             get {
-                var trhumidificationMode = humidificationMode();
-                if (trhumidificationMode != null)
+                var humidificationStatus = humidificationMode();
+                if (humidificationStatus != null)
                 {
-                    switch (trhumidificationMode)
+                    switch (humidificationStatus)
                     {
                         case "SystemOne":
                             return 0;
@@ -278,10 +278,10 @@ namespace Encore.BL.PrescriptionConversion.Helpers
         {
 
             get {
-                var trhumidificationMode = humidificationMode();
-                if (trhumidificationMode != null)
+                var humidificationStatus = humidificationMode();
+                if (humidificationStatus != null)
                 {
-                    switch (trhumidificationMode)
+                    switch (humidificationStatus)
                     {
                         case "Classic":
                         case "SystemOne":
