@@ -17,7 +17,7 @@ namespace Encore.BL.PrescriptionConversion.Tests
     public class PrescriptionConverterTests
     {
         [Fact]
-        public void J11_FamiliesWithoutConverterGiveNullAndNullPtdThrows()
+        public void FamiliesWithoutConverterGiveNullAndNullPtdThrows()
         {
             foreach (DeviceDataSource source in new[] { DeviceDataSource.F2, DeviceDataSource.F5, DeviceDataSource.BLUES, DeviceDataSource.AlwaysOnAutoSet })
             {
@@ -39,7 +39,7 @@ namespace Encore.BL.PrescriptionConversion.Tests
         [InlineData(DeviceDataSource.Q50)]
         [InlineData(DeviceDataSource.Q60Series)]
         [InlineData(DeviceDataSource.Nirvana)]
-        public void J11_UnknownModelNumberOrNoSessionGivesNull(DeviceDataSource source)
+        public void UnknownModelNumberOrNoSessionGivesNull(DeviceDataSource source)
         {
             var noSession = Ptd(source, "1100", TherapyModes.CPAP, Settings());
             noSession.Sessions.Sessions.Clear();
@@ -58,7 +58,7 @@ namespace Encore.BL.PrescriptionConversion.Tests
         [InlineData(DeviceDataSource.DreamMapper, "1600")]
         [InlineData(DeviceDataSource.Q50, "5010")]
         [InlineData(DeviceDataSource.Q60Series, "6020")]
-        public void J11_EmptyPrescriptionGivesNull(DeviceDataSource source, string model)
+        public void EmptyPrescriptionGivesNull(DeviceDataSource source, string model)
         {
             Assert.Null(FromSession(source, model, TherapyModes.CPAP, Settings()));
         }

@@ -11,10 +11,10 @@ namespace Encore.BL.PrescriptionConversion.Tests
     /// One conversion for each device family, through PrescriptionConverter, the database and the
     /// shipped definitions: a reported value, a previous-prescription fallback and a default.
     /// </summary>
-    public class JobTests
+    public class DeviceFamilyTests
     {
         [Fact]
-        public void J1_ASV4_FoldsTimedAsvIntoAsv()
+        public void ASV4_FoldsTimedAsvIntoAsv()
         {
             var rx = FromPtd(DeviceDataSource.ASV4SystemOne, "9600", TherapyModes.TimedAsvDiscreteCurve,
                 Settings("MaxPressureSetting", "18", "BackupBreathSetting", "Auto", "HumidityLevelSetting", "0", "Comfort Setting", "No Change"),
@@ -34,7 +34,7 @@ namespace Encore.BL.PrescriptionConversion.Tests
         }
 
         [Fact]
-        public void J1_ESS1SessionReadsTheSpacedHumidifierKey()
+        public void ESS1SessionReadsTheSpacedHumidifierKey()
         {
             var rx = FromSession(DeviceDataSource.ESS1, "9600", TherapyModes.Asv, Settings("Humidifier Setting", "4", "HumidifierSetting", "1"));
 
@@ -43,7 +43,7 @@ namespace Encore.BL.PrescriptionConversion.Tests
         }
 
         [Fact]
-        public void J2_VentFCV0()
+        public void VentFCV0_ReadsTheDeviceKeysAndKeepsTheRampTimeWhenDisabled()
         {
             var rx = FromSession(DeviceDataSource.FCV0, "1100", TherapyModes.ST,
                 Settings("IPAPPressure", "14.5", "RampTime", "Disabled", "PatientDisconnectAlarm", "OFF"), Previous("RampTime", 20, "MaskType", 3));
@@ -61,7 +61,7 @@ namespace Encore.BL.PrescriptionConversion.Tests
         }
 
         [Fact]
-        public void J3_MerlinSeries()
+        public void MerlinSeries_ReadsTheTriggerTypeAndFallsBackToThePreviousAlarms()
         {
             var rx = FromPtd(DeviceDataSource.QSeries, "1200", TherapyModes.ST, Settings("IPAPPressure", "15", "TriggerType", "FlowTrigger"),
                 Previous("TimedInspiration", 1.4m, "DisconnectAlarm", 15, "HighBreathRateAlarm", 40));
@@ -78,7 +78,7 @@ namespace Encore.BL.PrescriptionConversion.Tests
         }
 
         [Fact]
-        public void J4_VentFCV3()
+        public void VentFCV3_ReadsTheHumidificationMethodAndFallsBackForTheRampStartPressure()
         {
             var rx = FromSession(DeviceDataSource.FCV3, "1300", TherapyModes.CPAP,
                 Settings("CPAPPressure", "8.5", "HumidificationMethod", "SystemOne"), Previous("RampStartPressure", 5.5m));
@@ -93,7 +93,7 @@ namespace Encore.BL.PrescriptionConversion.Tests
         }
 
         [Fact]
-        public void J5_MerlinHTSeries()
+        public void MerlinHTSeries_ReadsTheAvapsTargetsAndFallsBackToThePreviousHumidity()
         {
             var rx = FromSession(DeviceDataSource.HTQSeries, "1400", TherapyModes.AVAPS, Settings("PSMax", "12", "TargetTidalVolume", "450"),
                 Previous("HighBreathRateAlarm", 40, "TubeTemp", 4, "HumidityLevel", 2, "TimedInspiration", 1.1m, "DisconnectAlarm", 60));
@@ -112,7 +112,7 @@ namespace Encore.BL.PrescriptionConversion.Tests
         }
 
         [Fact]
-        public void J6_OmniLab_FoldsBackUpIntoDualLevelAndIgnoresThePreviousPrescription()
+        public void OmniLab_FoldsBackUpIntoDualLevelAndIgnoresThePreviousPrescription()
         {
             var rx = FromPtd(DeviceDataSource.OmniLab, "1500", TherapyModes.BackUp, Settings("IPAPPressure", "16", "LowSpO2Alarm", "88"), Previous("MaskType", 3));
 
@@ -127,7 +127,7 @@ namespace Encore.BL.PrescriptionConversion.Tests
         }
 
         [Fact]
-        public void J7_DreamMapperVent()
+        public void DreamMapperVent_ReadsTheTimedBreathRateAndIgnoresThePreviousPrescription()
         {
             var rx = FromSession(DeviceDataSource.DreamMapper, "1600", TherapyModes.ST,
                 Settings("IPAP", "13", "BackupBreathSetting", "Fixed", "TimedBreathRateSetting", "14"), Previous("MaskType", 3));
@@ -142,7 +142,7 @@ namespace Encore.BL.PrescriptionConversion.Tests
         }
 
         [Fact]
-        public void J8_Q50_RemapsStOnATrialDevice()
+        public void Q50_RemapsStOnATrialDevice()
         {
             var rx = FromPtd(DeviceDataSource.Q50P, "5010", TherapyModes.ST, Settings("MinCPAPPressureSetting", "5", "Comfort Setting", "2"), Previous("MaskType", 3));
 
@@ -156,7 +156,7 @@ namespace Encore.BL.PrescriptionConversion.Tests
         }
 
         [Fact]
-        public void J9_Q60_RemapsAutoCpapOnATrialDevice()
+        public void Q60_RemapsAutoCpapOnATrialDevice()
         {
             var rx = FromSession(DeviceDataSource.QSmart, "6010", TherapyModes.AutoCPAP, Settings("Minimum Pressure", "6", "HumidityLevelSetting", "0"),
                 Previous("TubeTemp", 4, "HumidityLevel", 2));
@@ -172,7 +172,7 @@ namespace Encore.BL.PrescriptionConversion.Tests
         }
 
         [Fact]
-        public void J10_Nirvana_FoldsPressureEnableModes()
+        public void Nirvana_FoldsPressureEnableModes()
         {
             var rx = FromPtd(DeviceDataSource.Nirvana, "7010", TherapyModes.PressureEnablePressureSupportVariable,
                 Settings("EPAPSetting", "6", "Comfort Setting", "0"), Previous("RiseTimeSetting", 3));
@@ -187,7 +187,7 @@ namespace Encore.BL.PrescriptionConversion.Tests
         }
 
         [Fact]
-        public void J12_ConvertToLocalThenUTCTimeKeepsTheClockTimeAsUtc()
+        public void ConvertToLocalThenUTCTimeKeepsTheClockTimeAsUtc()
         {
             DateTime converted = PrescriptionConverter.ConvertToLocalThenUTCTime(SessionTime, -5);
 
