@@ -139,13 +139,13 @@ namespace Encore.BL.PrescriptionConversion
             {
                 foreach (DeviceDisplaySetting ds in dsg.DisplaySettings)
                 {
-                    DeviceRxSetting tmpRxSetting = new DeviceRxSetting();
-                    tmpRxSetting.ID = ds.Id;
-                    tmpRxSetting.ValueType = ds.ValueType;
+                    DeviceRxSetting rxSetting = new DeviceRxSetting();
+                    rxSetting.ID = ds.Id;
+                    rxSetting.ValueType = ds.ValueType;
                     // Cases that read only the session value leave CurrentValue null when the
                     // session lacks that key; they never fall back to the previous prescription or
                     // the default.
-                    tmpRxSetting.CurrentValue = null; //we will overwrite this value later
+                    rxSetting.CurrentValue = null; //we will overwrite this value later
 
                     string value;
                     switch (ds.Id)
@@ -153,17 +153,17 @@ namespace Encore.BL.PrescriptionConversion
                         //cpap
                         case "CPAP":
                             if (udfPrescription.TryGetValue("CPAPPressure", out value))
-                                tmpRxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
                             break;
 
                         case "IPAP":
                             if (udfPrescription.TryGetValue("IPAPPressure", out value))
-                                tmpRxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
                             break;
 
                         case "EPAP":
                             if (udfPrescription.TryGetValue("EPAPPressure", out value))
-                                tmpRxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
                             break;
 
                         case "BreathRate":
@@ -173,72 +173,72 @@ namespace Encore.BL.PrescriptionConversion
                                 // and -1 in place of a breath rate; any other text must be an
                                 // integer.
                                 if (string.Equals(value, "Off", StringComparison.OrdinalIgnoreCase))
-                                    tmpRxSetting.CurrentValue = 0;
+                                    rxSetting.CurrentValue = 0;
                                 else if (string.Equals(value, "Auto", StringComparison.OrdinalIgnoreCase))
-                                    tmpRxSetting.CurrentValue = -1;
+                                    rxSetting.CurrentValue = -1;
                                 else
-                                    tmpRxSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
+                                    rxSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
                             }
                             break;
 
                         case "TimedInspiration":
                             if (udfPrescription.TryGetValue("InspiratoryTime", out value))
-                                tmpRxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
                             else
                             {
                                 // The previous prescription is searched by the setting's own ID.
                                 // If it has no such entry, the definition's default value is used.
                                 if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("TimedInspiration"))
-                                    tmpRxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["TimedInspiration"].CurrentValue;
+                                    rxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["TimedInspiration"].CurrentValue;
                                 else
-                                    tmpRxSetting.CurrentValue = ds.CurrentValue;
+                                    rxSetting.CurrentValue = ds.CurrentValue;
                             }
                             break;
 
                         case "MaxIPAP":
                             if (udfPrescription.TryGetValue("IPAPMaxPressure", out value))
-                                tmpRxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
                             break;
 
                         case "MinIPAP":
                             if (udfPrescription.TryGetValue("IPAPMinPressure", out value))
-                                tmpRxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
                             break;
 
                         case "MaxPressure":
                             if (udfPrescription.TryGetValue("MaximumPressure", out value))
-                                tmpRxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
                             break;
 
                         case "MinEPAP":
                             if (udfPrescription.TryGetValue("EPAPMin", out value))
-                                tmpRxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
                             break;
 
                         case "MaxEPAP":
                             if (udfPrescription.TryGetValue("EPAPMax", out value))
-                                tmpRxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
                             break;
 
                         case "MinPressureSupport":
                             if (udfPrescription.TryGetValue("PSMin", out value))
-                                tmpRxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
                             break;
 
                         case "MaxPressureSupport":
                             if (udfPrescription.TryGetValue("PSMax", out value))
-                                tmpRxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
                             break;
 
                         case "HumidifierSetting":
                             if (udfPrescription.TryGetValue("Humidifier Setting", out value))
-                                tmpRxSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
                             else
                             {
                                 if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("HumidifierSetting"))
-                                    tmpRxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["HumidifierSetting"].CurrentValue;
+                                    rxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["HumidifierSetting"].CurrentValue;
                                 else
-                                    tmpRxSetting.CurrentValue = ds.CurrentValue;
+                                    rxSetting.CurrentValue = ds.CurrentValue;
                             }
                             break;
 
@@ -246,61 +246,61 @@ namespace Encore.BL.PrescriptionConversion
                             // The session stores this flag as boolean text. "True" becomes 1 and
                             // "False" becomes 0; any other text throws FormatException.
                             if (udfPrescription.TryGetValue("Bypass System One Humidification", out value))
-                                tmpRxSetting.CurrentValue = System.Convert.ToInt32(System.Convert.ToBoolean(value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToInt32(System.Convert.ToBoolean(value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
                             else
                             {
                                 if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("ByPassSystemOne"))
-                                    tmpRxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["ByPassSystemOne"].CurrentValue;
+                                    rxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["ByPassSystemOne"].CurrentValue;
                                 else
-                                    tmpRxSetting.CurrentValue = ds.CurrentValue;
+                                    rxSetting.CurrentValue = ds.CurrentValue;
                             }
                             break;
 
                         case "MaskResistance":
                             if (udfPrescription.TryGetValue("SystemOneMaskResistance", out value))
-                                tmpRxSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
                             else
                             {
                                 if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("MaskResistance"))
-                                    tmpRxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["MaskResistance"].CurrentValue;
+                                    rxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["MaskResistance"].CurrentValue;
                                 else
-                                    tmpRxSetting.CurrentValue = ds.CurrentValue;
+                                    rxSetting.CurrentValue = ds.CurrentValue;
                             }
                             break;
 
                         case "MaskResistanceLock":
                             if (udfPrescription.TryGetValue("SystemOneMaskResistanceLock", out value))
-                                tmpRxSetting.CurrentValue = System.Convert.ToInt32(System.Convert.ToBoolean(value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToInt32(System.Convert.ToBoolean(value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
                             else
                             {
                                 if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("MaskResistanceLock"))
-                                    tmpRxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["MaskResistanceLock"].CurrentValue;
+                                    rxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["MaskResistanceLock"].CurrentValue;
                                 else
-                                    tmpRxSetting.CurrentValue = ds.CurrentValue;
+                                    rxSetting.CurrentValue = ds.CurrentValue;
                             }
                             break;
 
                         case "TubingType":
                             if (udfPrescription.TryGetValue("TubingType", out value))
-                                tmpRxSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
                             else
                             {
                                 if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("TubingType"))
-                                    tmpRxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["TubingType"].CurrentValue;
+                                    rxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["TubingType"].CurrentValue;
                                 else
-                                    tmpRxSetting.CurrentValue = ds.CurrentValue;
+                                    rxSetting.CurrentValue = ds.CurrentValue;
                             }
                             break;
 
                         case "TubingTypeLock":
                             if (udfPrescription.TryGetValue("TubingTypeLock", out value))
-                                tmpRxSetting.CurrentValue = System.Convert.ToInt32(System.Convert.ToBoolean(value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToInt32(System.Convert.ToBoolean(value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
                             else
                             {
                                 if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("TubingTypeLock"))
-                                    tmpRxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["TubingTypeLock"].CurrentValue;
+                                    rxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["TubingTypeLock"].CurrentValue;
                                 else
-                                    tmpRxSetting.CurrentValue = ds.CurrentValue;
+                                    rxSetting.CurrentValue = ds.CurrentValue;
                             }
                             break;
 
@@ -310,16 +310,16 @@ namespace Encore.BL.PrescriptionConversion
                                 // "OFF" in any case becomes 0. Otherwise the text is read as an
                                 // integer, so "30" becomes 30.
                                 if (string.Equals(value, "OFF", StringComparison.OrdinalIgnoreCase))
-                                    tmpRxSetting.CurrentValue = 0;
+                                    rxSetting.CurrentValue = 0;
                                 else
-                                    tmpRxSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
+                                    rxSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
                             }
                             else
                             {
                                 if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("DisconnectAlarm"))
-                                    tmpRxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["DisconnectAlarm"].CurrentValue;
+                                    rxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["DisconnectAlarm"].CurrentValue;
                                 else
-                                    tmpRxSetting.CurrentValue = ds.CurrentValue;
+                                    rxSetting.CurrentValue = ds.CurrentValue;
                             }
                             break;
 
@@ -327,16 +327,16 @@ namespace Encore.BL.PrescriptionConversion
                             if (udfPrescription.TryGetValue("ApneaAlarm", out value))
                             {
                                 if (string.Equals(value, "OFF", StringComparison.OrdinalIgnoreCase))
-                                    tmpRxSetting.CurrentValue = 0;
+                                    rxSetting.CurrentValue = 0;
                                 else
-                                    tmpRxSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
+                                    rxSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
                             }
                             else
                             {
                                 if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("ApneaAlarm"))
-                                    tmpRxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["ApneaAlarm"].CurrentValue;
+                                    rxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["ApneaAlarm"].CurrentValue;
                                 else
-                                    tmpRxSetting.CurrentValue = ds.CurrentValue;
+                                    rxSetting.CurrentValue = ds.CurrentValue;
                             }
                             break;
 
@@ -344,16 +344,16 @@ namespace Encore.BL.PrescriptionConversion
                             if (udfPrescription.TryGetValue("LowMinuteVentilationAlarm", out value))
                             {
                                 if (string.Equals(value, "OFF", StringComparison.OrdinalIgnoreCase))
-                                    tmpRxSetting.CurrentValue = 0;
+                                    rxSetting.CurrentValue = 0;
                                 else
-                                    tmpRxSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
+                                    rxSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
                             }
                             else
                             {
                                 if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("LowMinuteVentilationAlarm"))
-                                    tmpRxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["LowMinuteVentilationAlarm"].CurrentValue;
+                                    rxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["LowMinuteVentilationAlarm"].CurrentValue;
                                 else
-                                    tmpRxSetting.CurrentValue = ds.CurrentValue;
+                                    rxSetting.CurrentValue = ds.CurrentValue;
                             }
                             break;
 
@@ -361,16 +361,16 @@ namespace Encore.BL.PrescriptionConversion
                             if (udfPrescription.TryGetValue("HighRespiratoryRateAlarm", out value))
                             {
                                 if (string.Equals(value, "OFF", StringComparison.OrdinalIgnoreCase))
-                                    tmpRxSetting.CurrentValue = 0;
+                                    rxSetting.CurrentValue = 0;
                                 else
-                                    tmpRxSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
+                                    rxSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
                             }
                             else
                             {
                                 if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("HighBreathRateAlarm"))
-                                    tmpRxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["HighBreathRateAlarm"].CurrentValue;
+                                    rxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["HighBreathRateAlarm"].CurrentValue;
                                 else
-                                    tmpRxSetting.CurrentValue = ds.CurrentValue;
+                                    rxSetting.CurrentValue = ds.CurrentValue;
                             }
                             break;
 
@@ -380,37 +380,37 @@ namespace Encore.BL.PrescriptionConversion
                                 // This alarm is stored only as on or off. Any value other than
                                 // "OFF" becomes 1, whatever number it holds.
                                 if (string.Equals(value, "OFF", StringComparison.OrdinalIgnoreCase))
-                                    tmpRxSetting.CurrentValue = 0;
+                                    rxSetting.CurrentValue = 0;
                                 else
-                                    tmpRxSetting.CurrentValue = 1;
+                                    rxSetting.CurrentValue = 1;
                             }
                             else
                             {
                                 if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("LowTidalVolumeAlarm"))
-                                    tmpRxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["LowTidalVolumeAlarm"].CurrentValue;
+                                    rxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["LowTidalVolumeAlarm"].CurrentValue;
                                 else
-                                    tmpRxSetting.CurrentValue = ds.CurrentValue;
+                                    rxSetting.CurrentValue = ds.CurrentValue;
                             }
                             break;
 
                         case "BiFlexSetting":
                             if (udfPrescription.TryGetValue("FlexComfort", out value))
-                                tmpRxSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
                             break;
 
                         case "BiFlexLock":
                             if (udfPrescription.TryGetValue("FlexComfortLock", out value))
-                                tmpRxSetting.CurrentValue = System.Convert.ToInt32(System.Convert.ToBoolean(value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToInt32(System.Convert.ToBoolean(value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
                             break;
 
                         case "RiseTimeSetting":
                             if (udfPrescription.TryGetValue("RiseTime", out value))
-                                tmpRxSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
                             break;
 
                         case "RiseTimeLock":
                             if (udfPrescription.TryGetValue("RiseTimeLock", out value))
-                                tmpRxSetting.CurrentValue = System.Convert.ToInt32(System.Convert.ToBoolean(value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToInt32(System.Convert.ToBoolean(value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
                             break;
 
                         case "TriggerType":
@@ -421,13 +421,13 @@ namespace Encore.BL.PrescriptionConversion
                                 switch (value)
                                 {
                                     case "AutoTrak":
-                                        tmpRxSetting.CurrentValue = 0;
+                                        rxSetting.CurrentValue = 0;
                                         break;
                                     case "AutoTrakSensitive":
-                                        tmpRxSetting.CurrentValue = 1;
+                                        rxSetting.CurrentValue = 1;
                                         break;
                                     case "FlowTrigger":
-                                        tmpRxSetting.CurrentValue = 2;
+                                        rxSetting.CurrentValue = 2;
                                         break;
                                 }
                             }
@@ -435,25 +435,25 @@ namespace Encore.BL.PrescriptionConversion
 
                         case "FlowTriggerSensitivity":
                             if (udfPrescription.TryGetValue("FlowTriggerSensitivity", out value))
-                                tmpRxSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
                             else
                             {
                                 if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("FlowTriggerSensitivity"))
-                                    tmpRxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["FlowTriggerSensitivity"].CurrentValue;
+                                    rxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["FlowTriggerSensitivity"].CurrentValue;
                                 else
-                                    tmpRxSetting.CurrentValue = ds.CurrentValue;
+                                    rxSetting.CurrentValue = ds.CurrentValue;
                             }
                             break;
 
                         case "FlowCycleSensitivity":
                             if (udfPrescription.TryGetValue("FlowCycleSensitivity", out value))
-                                tmpRxSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
                             else
                             {
                                 if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("FlowCycleSensitivity"))
-                                    tmpRxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["FlowCycleSensitivity"].CurrentValue;
+                                    rxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["FlowCycleSensitivity"].CurrentValue;
                                 else
-                                    tmpRxSetting.CurrentValue = ds.CurrentValue;
+                                    rxSetting.CurrentValue = ds.CurrentValue;
                             }
                             break;
 
@@ -465,9 +465,9 @@ namespace Encore.BL.PrescriptionConversion
                             if (udfPrescription.TryGetValue("RampTime", out value))
                             {
                                 if (string.Equals(value, "Disabled", StringComparison.OrdinalIgnoreCase))
-                                    tmpRxSetting.CurrentValue = 0; //false
+                                    rxSetting.CurrentValue = 0; //false
                                 else
-                                    tmpRxSetting.CurrentValue = 1; //true
+                                    rxSetting.CurrentValue = 1; //true
                             }
                             break;
 
@@ -480,24 +480,24 @@ namespace Encore.BL.PrescriptionConversion
                                 if (string.Equals(value, "Disabled", StringComparison.OrdinalIgnoreCase))
                                 {
                                     if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("RampTime"))
-                                        tmpRxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["RampTime"].CurrentValue;
+                                        rxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["RampTime"].CurrentValue;
                                     else
-                                        tmpRxSetting.CurrentValue = ds.CurrentValue;
+                                        rxSetting.CurrentValue = ds.CurrentValue;
                                 }
                                 else
-                                    tmpRxSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
+                                    rxSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
                             }
                             break;
 
                         case "RampStartPressure":
                             if (udfPrescription.TryGetValue("RampStartPressure", out value))
-                                tmpRxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
                             else
                             {
                                 if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey("RampStartPressure"))
-                                    tmpRxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["RampStartPressure"].CurrentValue;
+                                    rxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0]["RampStartPressure"].CurrentValue;
                                 else
-                                    tmpRxSetting.CurrentValue = ds.CurrentValue;
+                                    rxSetting.CurrentValue = ds.CurrentValue;
                             }
                             break;
 
@@ -505,12 +505,12 @@ namespace Encore.BL.PrescriptionConversion
                             // The session key is spelled "AVAPSrate" with a lower-case "rate", and
                             // the lookup is case-sensitive.
                             if (udfPrescription.TryGetValue("AVAPSrate", out value))
-                                tmpRxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
                             break;
 
                         case "TidalVolume":
                             if (udfPrescription.TryGetValue("TargetTidalVolume", out value))
-                                tmpRxSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
                             break;
 
                         default:
@@ -518,14 +518,14 @@ namespace Encore.BL.PrescriptionConversion
                             // previous prescription, or else from the definition default; it is
                             // never read from the session.
                             if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey(ds.Id))
-                                tmpRxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0][ds.Id].CurrentValue;
+                                rxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0][ds.Id].CurrentValue;
                             else
-                                tmpRxSetting.CurrentValue = ds.CurrentValue;
+                                rxSetting.CurrentValue = ds.CurrentValue;
                             break;
                     }
 
                     // Every display setting gets an entry, even one left null.
-                    newRxData.DeviceRxSettings[0].Add(tmpRxSetting.ID, tmpRxSetting);
+                    newRxData.DeviceRxSettings[0].Add(rxSetting.ID, rxSetting);
                 }
             }
         }
