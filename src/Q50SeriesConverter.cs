@@ -259,7 +259,7 @@ namespace Encore.BL.PrescriptionConversion
                 foreach (DeviceDisplaySetting setting in group.DisplaySettings)
                 {
                     // Copy the settings and then set the "CurrentValue".
-                    DeviceRxSetting tempSetting = new DeviceRxSetting()
+                    DeviceRxSetting rxSetting = new DeviceRxSetting()
                     {
                         ID = setting.Id,
                         ValueType = setting.ValueType,
@@ -274,40 +274,40 @@ namespace Encore.BL.PrescriptionConversion
                             // Standard and auto-trial limits both read the same UDF keys. One UDF
                             // min/max pair feeds whichever IDs the mode's definition lists.
                             if (prescription.TryGetValue("MinCPAPPressureSetting", out value))
-                                tempSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
                             break;
                         case "MaxPressure":
                         case "AutoTrialMax":
                             if (prescription.TryGetValue("MaxCPAPPressureSetting", out value))
-                                tempSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
                             break;
                         case "CPAP":
                             if (prescription.TryGetValue("CPAPPressureSetting", out value))
-                                tempSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
                             break;
                         case "IPAP":
                             if (prescription.TryGetValue("IPAPPressureSetting", out value))
-                                tempSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
                             break;
                         case "EPAP":
                             if (prescription.TryGetValue("EPAPPressureSetting", out value))
-                                tempSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
                             break;
                         case "MaxIPAP":
                             if (prescription.TryGetValue("MaxIPAPPressureSetting", out value))
-                                tempSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
                             break;
                         case "MinEPAP":
                             if (prescription.TryGetValue("MinEPAPPressureSetting", out value))
-                                tempSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
                             break;
                         case "MaxPressureSupport":
                             if (prescription.TryGetValue("MaxPressureSupportSetting", out value))
-                                tempSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
                             break;
                         case "MinPressureSupport":
                             if (prescription.TryGetValue("MinPressureSupportSetting", out value))
-                                tempSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
                             break;
                         case "RampEnabled":
                             // Any Ramp Time value other than "Disabled" (case-insensitive) enables
@@ -316,9 +316,9 @@ namespace Encore.BL.PrescriptionConversion
                             if (prescription.TryGetValue("Ramp Time", out value))
                             {
                                 if (string.Equals(value, "Disabled", StringComparison.OrdinalIgnoreCase))
-                                    tempSetting.CurrentValue = 0;
+                                    rxSetting.CurrentValue = 0;
                                 else
-                                    tempSetting.CurrentValue = 1;
+                                    rxSetting.CurrentValue = 1;
                             }
                             break;
                         case "RampTime":
@@ -331,12 +331,12 @@ namespace Encore.BL.PrescriptionConversion
                                     // numeric value such as "15" is stored as 15. A non-numeric
                                     // value other than "Disabled" throws FormatException.
                                     if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey(setting.Id))
-                                        tempSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0][setting.Id].CurrentValue;
+                                        rxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0][setting.Id].CurrentValue;
                                     else
-                                        tempSetting.CurrentValue = setting.CurrentValue; //Set to default value in device definition.
+                                        rxSetting.CurrentValue = setting.CurrentValue; //Set to default value in device definition.
                                 }
                                 else
-                                    tempSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
+                                    rxSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
                             }
                             break;
                         case "RampStartPressure":
@@ -348,21 +348,21 @@ namespace Encore.BL.PrescriptionConversion
                                 if (string.Equals(value, "Disabled", StringComparison.OrdinalIgnoreCase))
                                 {
                                     if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey(setting.Id))
-                                        tempSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0][setting.Id].CurrentValue;
+                                        rxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0][setting.Id].CurrentValue;
                                     else
-                                        tempSetting.CurrentValue = setting.CurrentValue; //Set to default value in device definition.
+                                        rxSetting.CurrentValue = setting.CurrentValue; //Set to default value in device definition.
                                 }
                                 else if (prescription.TryGetValue("Ramp Start Pressure", out value))
                                 {
                                     if (string.Equals(value, "Disabled", StringComparison.OrdinalIgnoreCase))
                                     {
                                         if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey(setting.Id))
-                                            tempSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0][setting.Id].CurrentValue;
+                                            rxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0][setting.Id].CurrentValue;
                                         else
-                                            tempSetting.CurrentValue = setting.CurrentValue; //Set to default value in device definition.
+                                            rxSetting.CurrentValue = setting.CurrentValue; //Set to default value in device definition.
                                     }
                                     else
-                                        tempSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+                                        rxSetting.CurrentValue = System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
                                 }
                             }
                             break;
@@ -370,48 +370,48 @@ namespace Encore.BL.PrescriptionConversion
                             // Unlike the flex locks below, a missing key falls back to the
                             // definition default instead of staying null.
                             if (prescription.TryGetValue("Comfort Feature Locked", out value))
-                                tempSetting.CurrentValue = System.Convert.ToInt32(System.Convert.ToBoolean(value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture); // 1:0 for true:false.
+                                rxSetting.CurrentValue = System.Convert.ToInt32(System.Convert.ToBoolean(value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture); // 1:0 for true:false.
                             else
-                                tempSetting.CurrentValue = setting.CurrentValue; //Set to default value in device definition.
+                                rxSetting.CurrentValue = setting.CurrentValue; //Set to default value in device definition.
                             break;
                         case "BiFlexLock":
                         case "CFlexPlusLock":
                         case "CFlexLock":
                         case "AFlexLock":
                             if (prescription.TryGetValue("Comfort Feature Locked", out value))
-                                tempSetting.CurrentValue = System.Convert.ToInt32(System.Convert.ToBoolean(value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture); // 1:0 for true:false.
+                                rxSetting.CurrentValue = System.Convert.ToInt32(System.Convert.ToBoolean(value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture); // 1:0 for true:false.
                             break;
                         case "CFlexSetting":
                         case "AFlexSetting":
                         case "CFlexPlusSetting":
                         case "BiFlexSetting":
                             if (prescription.TryGetValue("Comfort Setting", out value))
-                                tempSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
                             break;
                         case "RiseTimeSetting":
                             // A non-numeric Comfort Setting falls back to the definition default
                             // here instead of throwing.
                             if (prescription.TryGetValue("Comfort Setting", out value) && Utility.IsNumeric(value))
-                                tempSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
                             else
-                                tempSetting.CurrentValue = setting.CurrentValue; //Set to default value in device definition.
+                                rxSetting.CurrentValue = setting.CurrentValue; //Set to default value in device definition.
                             break;
                         case "HumidifierSetting":
                             if (prescription.TryGetValue("Humidifier Setting", out value))
-                                tempSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
                             break;
                         case "MaskResistance":
                             if (prescription.TryGetValue("Resistance Setting", out value))
-                                tempSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
+                                rxSetting.CurrentValue = System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
                             break;
                         case "MaskResistanceLock":
                             if (prescription.TryGetValue("Resistance Feature Locked", out value))
-                                tempSetting.CurrentValue = System.Convert.ToInt32(System.Convert.ToBoolean(value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture); // 1:0 for true:false.
+                                rxSetting.CurrentValue = System.Convert.ToInt32(System.Convert.ToBoolean(value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture); // 1:0 for true:false.
                             break;
                         case "AltitudeCompensation":
                             if (prescription.TryGetValue("Altitude", out value))
                                 // -1 converts from UDF format to Encore format.
-                                tempSetting.CurrentValue = System.Convert.ToInt32(value) - 1;
+                                rxSetting.CurrentValue = System.Convert.ToInt32(value) - 1;
                             break;
                         case "AutoOn":
                             if (prescription.TryGetValue("Auto On", out value))
@@ -421,10 +421,10 @@ namespace Encore.BL.PrescriptionConversion
                                 switch (value)
                                 {
                                     case "Disable":
-                                        tempSetting.CurrentValue = 0;
+                                        rxSetting.CurrentValue = 0;
                                         break;
                                     case "Enable":
-                                        tempSetting.CurrentValue = 1;
+                                        rxSetting.CurrentValue = 1;
                                         break;
                                 }
                             }
@@ -437,10 +437,10 @@ namespace Encore.BL.PrescriptionConversion
                                 switch (value)
                                 {
                                     case "Disable":
-                                        tempSetting.CurrentValue = 0;
+                                        rxSetting.CurrentValue = 0;
                                         break;
                                     case "Enable":
-                                        tempSetting.CurrentValue = 1;
+                                        rxSetting.CurrentValue = 1;
                                         break;
                                 }
                             }
@@ -453,10 +453,10 @@ namespace Encore.BL.PrescriptionConversion
                                 switch (value)
                                 {
                                     case "Disable":
-                                        tempSetting.CurrentValue = 0;
+                                        rxSetting.CurrentValue = 0;
                                         break;
                                     case "Enable":
-                                        tempSetting.CurrentValue = 1;
+                                        rxSetting.CurrentValue = 1;
                                         break;
                                 }
                             }
@@ -466,7 +466,7 @@ namespace Encore.BL.PrescriptionConversion
                         case "ViewOptionalScreen":
                             if (prescription.TryGetValue("Allow User View Optional Screens", out value))
                             {
-                                tempSetting.CurrentValue = System.Convert.ToInt32(System.Convert.ToBoolean(value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture); // 1:0 for true:false.
+                                rxSetting.CurrentValue = System.Convert.ToInt32(System.Convert.ToBoolean(value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture); // 1:0 for true:false.
                             }
                             break;
                         // Any definition ID without a case above is carried over from the previous
@@ -477,9 +477,9 @@ namespace Encore.BL.PrescriptionConversion
                             #region Heated Tube
                             // Heated Tube Status is set on the device using the Rx variables, but never read back from the unit.
                             if (patientsPreviousRx.DeviceRxSettings[0].ContainsKey(setting.Id))
-                                tempSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0][setting.Id].CurrentValue;
+                                rxSetting.CurrentValue = patientsPreviousRx.DeviceRxSettings[0][setting.Id].CurrentValue;
                             else
-                                tempSetting.CurrentValue = setting.CurrentValue; //Set to default value in device definition.
+                                rxSetting.CurrentValue = setting.CurrentValue; //Set to default value in device definition.
                             #endregion
                             #endregion
                             break;
@@ -487,7 +487,7 @@ namespace Encore.BL.PrescriptionConversion
                     // Every display setting in the device definition gets an entry, including
                     // those whose CurrentValue stayed null because the UDF lacked the key. Add
                     // throws if the definition repeats an ID across groups.
-                    newRxData.DeviceRxSettings[0].Add(tempSetting.ID, tempSetting);
+                    newRxData.DeviceRxSettings[0].Add(rxSetting.ID, rxSetting);
                 }
             }
         }
