@@ -87,9 +87,9 @@ namespace Encore.BL.PrescriptionConversion
             // With no recorded settings there is nothing to convert, so no prescription is
             // produced. This check runs after the previous prescription has been prepared.
             if (udfPrescription.Count == 0) return null;
-            IDeviceSupportDataAccess deviceSupportDataAccessChannel =
+            IDeviceSupportDataAccess deviceSupportDataAccess =
                 (IDeviceSupportDataAccess)DIContext.GetObject("DeviceSupportDataAccess");
-            string device = deviceSupportDataAccessChannel.GetDeviceCodeFromUnitModelNumber(modelNumber);
+            string device = deviceSupportDataAccess.GetDeviceCodeFromUnitModelNumber(modelNumber);
             // A model number that maps to no device code gives null instead of a prescription.
             // Callers must handle null here as well as for empty data.
             if (string.IsNullOrEmpty(device))
@@ -100,7 +100,7 @@ namespace Encore.BL.PrescriptionConversion
             string mode, modeAttribute;
             // The mode and attribute select the device definition below, so they must be read
             // before GetDeviceDefinition is called.
-            deviceSupportDataAccessChannel.GetModeAndModeAttributeFromDBID((int)unitMode, out mode, out modeAttribute);
+            deviceSupportDataAccess.GetModeAndModeAttributeFromDBID((int)unitMode, out mode, out modeAttribute);
             var rxData = new DeviceRxData();
             rxData.CreatePrescription();
             rxData.PatientID = patientID;
